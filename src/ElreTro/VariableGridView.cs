@@ -1,0 +1,25 @@
+using ElreTro.Data;
+using System;
+using Windows.UI;
+using Windows.UI.Xaml;
+using Windows.UI.Xaml.Controls;
+using Windows.UI.Xaml.Media;
+
+namespace ElreTro
+{
+    public class VariableGridView : GridView
+    {
+
+        /// <summary>
+        /// Each item's span comes from IResizable, so items that do not implement it throw here.
+        /// </summary>
+        protected override void PrepareContainerForItemOverride(DependencyObject element, Object item)
+        {
+            IResizable artItem = item as IResizable;
+            element.SetValue(VariableSizedWrapGrid.ColumnSpanProperty, artItem.ColumnSpan);
+            element.SetValue(VariableSizedWrapGrid.RowSpanProperty, artItem.RowSpan);
+            base.PrepareContainerForItemOverride(element, item);
+        }
+
+    }
+}
