@@ -13,7 +13,6 @@ using Windows.System.UserProfile;
 
 using Windows.UI.Popups;
 using Windows.UI.ViewManagement;
-using WinRTXamlToolkit.IO.Serialization;
 using Windows.UI.Xaml;
 using Windows.UI.ApplicationSettings;
 using Windows.UI.Core;
@@ -24,7 +23,7 @@ using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Media.Animation;
 using Windows.UI.Xaml.Media.Imaging;
 using Windows.UI.Xaml.Navigation;
-using ElreTro.UserControls;
+using UserControls;
 
 
 namespace ElreTro
@@ -81,7 +80,7 @@ namespace ElreTro
             //
             // Initialize components.
             //
-            SQLite.SQLite3.Config(SQLite.SQLite3.ConfigOption.Serialized);
+            SQLitePCL.raw.sqlite3_config(SQLitePCL.raw.SQLITE_CONFIG_SERIALIZED);
 
             AppSettings.Init();
             string ForceLang = AppSettings.GetValue(AppSettings.FORCE_LANGUAGE);

@@ -4,7 +4,6 @@ using Windows.Storage;
 using Windows.UI.Popups;
 using System.Collections.Generic;
 using System.Xml.Linq;
-using WinRTXamlToolkit.IO.Extensions;
 
 
 namespace ElreTro

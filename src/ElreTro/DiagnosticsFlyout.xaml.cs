@@ -94,7 +94,7 @@ namespace ElreTro
 
         private void SendButton_Click(object sender, RoutedEventArgs e)
         {
-            App.application.AppendDebugStatus("User requested a diagnostic upload.");
+            App.application.AppendDebugStatus("User requested a diagnostic upload.", true, true);
             // Refreshes the display after the request is logged, so the new status entry can
             // appear in the text.
             DiagnosticContainer.Text = Diagnostics.GetDiagnosticText();

@@ -44,7 +44,7 @@ namespace ElreTro
         /// The compiler fills in the caller's line and file, so callers pass only the content and
         /// flags. The -1 default makes AppendDebugStatusEx skip the location prefix.
         /// </summary>
-        public void AppendDebugStatus(string Content, bool bSubmitDiagnostics, bool ManualSubmit = false, [CallerLineNumber] int sourceLineNumber = -1, [CallerFilePath] string sourceFilePath = "")
+        public void AppendDebugStatus(string Content, bool bSubmitDiagnostics = false, bool ManualSubmit = false, [CallerLineNumber] int sourceLineNumber = -1, [CallerFilePath] string sourceFilePath = "")
         {
             AppendDebugStatusEx(Content, bSubmitDiagnostics, ManualSubmit, sourceLineNumber, sourceFilePath);
         }

@@ -709,6 +709,15 @@ namespace ElreTro
             m_CachedValue = sValue;
         }
 
+        /// <summary>
+        /// The current value's entries; list fields join their selections with ';'.
+        /// </summary>
+        public virtual string[] getSelectedValues()
+        {
+            string sValue = getValue();
+            return String.IsNullOrEmpty(sValue) ? new string[0] : sValue.Split(';');
+        }
+
         public virtual String getValue()
         {
             // A non-empty string passed to setValue takes priority over the display value. An

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using ElreTro.data;
 using Windows.Globalization;
 
 namespace ElreTro {

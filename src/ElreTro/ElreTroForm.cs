@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using Windows.Foundation;
 using Windows.Storage;
 using Windows.UI.Xaml.Controls;
-using WebServiceHandlers;
 using System.Threading;
 using System.Diagnostics.Contracts;
 namespace ElreTro {
@@ -1713,7 +1712,7 @@ namespace ElreTro {
 		public void EnterForm (bool bDiscardPreviousChanges) {
 			int		FieldGroupCount = m_fieldGroups.Count;
 			for (int group = 0; group < FieldGroupCount; ++group) {
-				m_fieldGroups[group].LeaveForm (bDiscardPreviousChanges);
+				m_fieldGroups[group].EnterForm (bDiscardPreviousChanges);
 			}
 		}
 

@@ -2,8 +2,8 @@ namespace ElreTro
 {
     internal interface IFlyoutPane
     {
-        double Width { get; set; }
-        double Height { get; set; }
+        double Width { set; }
+        double Height { set; }
         /// <summary>
         /// Tells the pane whether it was opened from settings.
         /// </summary>

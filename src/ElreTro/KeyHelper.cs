@@ -82,7 +82,7 @@ namespace ElreTro
         /// </summary>
         public override string ToString()
         {
-            DateTime DateTimeVal = Utils.DateUtils.JavaTimeStampToDateTime(Timestamp);
+            DateTime DateTimeVal = DateUtils.JavaTimeStampToDateTime(Timestamp);
             string sReturnVal = DateTimeVal.ToString(System.Globalization.DateTimeFormatInfo.CurrentInfo.ShortDatePattern) + " " + DateTimeVal.ToString(System.Globalization.DateTimeFormatInfo.CurrentInfo.ShortTimePattern);
             sReturnVal = sReturnVal + "\n";
             if (!string.IsNullOrEmpty(User))

@@ -22,7 +22,6 @@ using Windows.UI.Xaml;
 using Windows.UI.Xaml.Media.Imaging;
 using Windows.Storage.Streams;
 using ElreTro.Data;
-using ElreTro.Controllers;
 using Windows.UI.Core;
 
 namespace ElreTro

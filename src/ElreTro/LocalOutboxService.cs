@@ -1,9 +1,7 @@
-using ElreTro.Diagnostics;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using ElreTro_ws;
 using System.ComponentModel;
 using System.Threading;
 using Windows.Networking.BackgroundTransfer;

@@ -138,6 +138,11 @@ namespace ElreTro
             return Show(null, Text, false, null, Buttons);
         }
 
+        public static Task<int> Show(string Title, string Text)
+        {
+            return Show(Title, Text, false, null, null);
+        }
+
         public static Task<int> Show(string Title, string Text, List<string> Buttons)
         {
             return Show(Title, Text, false, null, Buttons);

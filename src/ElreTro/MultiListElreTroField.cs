@@ -1,18 +1,11 @@
 using System;
 using System.Collections.Generic;
 
-using System.Windows.Controls;
 using System.Windows;
-using MisalixSlate.Messaging;
-using MisalixSlate.Messaging.Data;
 
 
 
-using MisalixModel.Data;
-using MisalixSlate.Common;
-using MisalixModel.Common;
 using Windows.Storage;
-using MisalixSlate.Network;
 using Windows.Networking.BackgroundTransfer;
 
 

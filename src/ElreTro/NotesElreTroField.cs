@@ -15,7 +15,6 @@ using Windows.Media.Capture;
 using Windows.Graphics.Display;
 using Windows.UI;
 using Windows.System.Threading;
-using Windows.Phone.UI.Input;
 using Windows.Data.Pdf;
 
 namespace ElreTro

@@ -1,5 +1,4 @@
 using ElreTro.Common;
-using ElreTro.UserControls;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -44,12 +43,14 @@ namespace ElreTro
             this.InitializeComponent();
         }
 
-        void IFlyoutPane.set_Width(double v) {
- 	        Width = v;
+        double IFlyoutPane.Width
+        {
+            set { base.Width = value; }
         }
 
-        void IFlyoutPane.set_Height(double v) {
- 	        Height = v;
+        double IFlyoutPane.Height
+        {
+            set { base.Height = value; }
         }
 
 

@@ -1,4 +1,3 @@
-using ElreTro.Views;
 
 namespace ElreTro
 {

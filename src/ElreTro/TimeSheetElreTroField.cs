@@ -1,14 +1,8 @@
 using System.Collections.Generic;
 
-using System.Windows.Controls;
 using System.Windows;
-using MisalixSlate.Messaging;
-using MisalixSlate.Messaging.Data;
 
 
-using MisalixModel.Data;
-using MisalixSlate.Common;
-using MisalixModel.Common;
 
 namespace ElreTro
 {

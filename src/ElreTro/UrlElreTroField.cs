@@ -1,4 +1,3 @@
-using MisalixModel.Common;
 using System;
 using System.Windows;
 using Windows.Storage;

@@ -8,7 +8,6 @@ using Windows.Networking.Connectivity;
 
 using Windows.UI.ViewManagement;
 using Windows.Storage;
-using ElreTro.UserControls;
 
 namespace ElreTro
 {

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 
-using Utils;
 using UserControls;
 
 using Windows.Foundation;

@@ -77,6 +77,22 @@ namespace ElreTro
             }
         }
 
+        public FrameworkElement getView(bool bFillColumn)
+        {
+            if (m_Layout != null)
+            {
+                return m_Layout;
+            }
+
+            m_Layout = new UserControls.MultiLineTextControl();
+            m_Layout.Prompt = m_sPrompt;
+            m_Layout.Required = isRequired();
+            m_Layout.LostFocus += TextControl_LostFocus;
+            setValueToDefault();
+
+            return m_Layout;
+        }
+
         public override void enterField()
         {
             base.enterField();

@@ -3,13 +3,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Xml.Linq;
 
-using ElreTroScroller;
 
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Media;
-using WinRTXamlToolkit.Controls.DataVisualization.Charting;
-using WinRTXamlToolkit.Controls.DataVisualization;
 
 
 namespace ElreTro

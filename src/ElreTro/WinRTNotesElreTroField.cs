@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 
 using System.Xml.Linq;
-using DataAccessLib;
 using ElreTro.Common;
-using ElreTro.HistoryFile;
 using Windows.UI.Xaml;
 using Windows.UI.Xaml.Controls;
 using Windows.UI.Xaml.Controls.Primitives;
@@ -118,6 +116,23 @@ namespace ElreTro
             }
 
             return bSelect;
+        }
+
+        public FrameworkElement getView(bool bFillColumn)
+        {
+            if (m_Layout != null)
+            {
+                return m_Layout;
+            }
+
+            m_Layout = new UserControls.NotesControl();
+            m_Layout.Prompt = m_sPrompt;
+            m_Layout.Required = isRequired();
+            m_Layout.SetFieldInformation(this);
+            m_Layout.LostFocus += TextControl_LostFocus;
+            setValueToDefault();
+
+            return m_Layout;
         }
 
         public override void enterField()

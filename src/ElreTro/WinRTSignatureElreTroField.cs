@@ -11,10 +11,7 @@ using Windows.UI.Xaml.Input;
 using Windows.Storage.Streams;
 using Windows.UI.Xaml.Controls.Primitives;
 
-using Utils;
 using UserControls;
-using WinRTXamlToolkit.Controls;
-using WinRTXamlToolkit.Controls.Extensions;
 
 namespace ElreTro
 {

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using Utils;
 using UserControls;
 using System.ComponentModel;
 

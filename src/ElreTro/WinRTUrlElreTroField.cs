@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 
-using Utils;
 using UserControls;
 
 using Windows.UI;
@@ -158,6 +157,35 @@ namespace ElreTro
             {
                 ((Panel)parent).Children.Remove(m_Layout);
             }
+		}
+
+		/// <summary>
+		/// A downloaded file shows as its resource tile, anything else as a button.
+		/// </summary>
+		public FrameworkElement getView( bool bFillColumn )
+		{
+			if ( m_ResourceControl != null )
+				return m_ResourceControl;
+			if ( m_Layout != null )
+				return m_Layout;
+
+			if ( m_FileId != null )
+			{
+				m_ResourceControl = new ResourceFileControl();
+				m_ResourceControl.ResourceId = m_FileId;
+				m_ResourceControl.Title = string.IsNullOrEmpty( m_sUrlLabel ) ? m_sPrompt : m_sUrlLabel;
+				m_ResourceControl.Tapped += Resource_Tapped;
+				return m_ResourceControl;
+			}
+
+			m_Layout = new ButtonControl();
+			m_Layout.Prompt = m_sPrompt;
+			m_Layout.Required = isRequired();
+			m_Layout.Text = string.IsNullOrEmpty( m_sUrlLabel ) ? m_sUrl : m_sUrlLabel;
+			m_Layout.OnClick += Button_Click;
+			m_Layout.RequiredDone = m_wasClicked;
+
+			return m_Layout;
 		}
 
 		/// <summary>

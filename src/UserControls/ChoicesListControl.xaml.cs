@@ -1,7 +1,6 @@
 using ElreTro;
 using System;
 using System.Collections.Generic;
-using System.Runtime.WindowsRuntime;
 using Windows.Foundation;
 using Windows.Foundation.Collections;
 using Windows.UI.Xaml;

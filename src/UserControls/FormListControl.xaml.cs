@@ -196,6 +196,14 @@ namespace UserControls
             }));
         }
 
+        private FormTileControl AddSingleListItem(string Title, long FormId, string ForceTitle, string ForceDescription, string TaskId, string ImageSource)
+        {
+            FormTileControl Tile = new FormTileControl(Title, FormId, ForceTitle, ForceDescription, TaskId, ImageSource);
+            Tile.Tapped += Tile_Tapped;
+            ListPanel.Children.Add(Tile);
+            return Tile;
+        }
+
         // Make sure tapping on the active form does not toggle the list open
 
         private void Grid_Tapped(object sender, TappedRoutedEventArgs e)

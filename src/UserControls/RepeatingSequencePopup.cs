@@ -54,7 +54,7 @@ namespace UserControls
 			if (RepSeq == null)
 			{
 #if DEBUG
-				ElreTroDebug.LogError("could not retrieve repeating sequence for async list");
+				ElreTro.App.application.AppendDebugStatus("could not retrieve repeating sequence for async list");
 #endif
 				return;
 			}

@@ -19,16 +19,12 @@ using Windows.UI.Notifications;
 using Windows.Networking.PushNotifications;
 using Windows.ApplicationModel.Store;
 using Windows.ApplicationModel.DataTransfer;
-using Windows.Phone.UI.Input;
-using Windows.Phone.Management.Deployment;
 using Windows.Devices.Geolocation;
 using Windows.Foundation.Diagnostics;
 using Windows.Services.Maps;
 using Windows.UI.Popups;
 using Windows.UI.Xaml.Input;
 using Windows.UI.Xaml.Data;
-using WinRTXamlToolkit.Controls.Extensions;
-using WinRTXamlToolkit.Controls;
 using Windows.UI.Xaml.Automation;
 
 
