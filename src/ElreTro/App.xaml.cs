@@ -288,6 +288,12 @@ namespace ElreTro
             // Start up the local services model.
             //
             LocalInboxService.Instance.begin();
+            if (LocalOutboxService.IsOutboxUpdateNeeded())
+            {
+                await LocalOutboxService.UpdateOutboxItemsForVersion();
+            }
+            await LocalOutboxService.Instance.UpdateBackgroundTransferHandlers();
+            LocalOutboxService.Instance.begin();
 
             // Orphaned resources are purged after the inbox service starts and before the main
             // page content is refreshed, so the page does not list entries that are about to be

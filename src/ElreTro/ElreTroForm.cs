@@ -1795,14 +1795,14 @@ namespace ElreTro {
 		}
 		/// <summary>
 		/// The device-local value ("local_" + key) takes precedence. The server table is used only
-		/// when the local value is empty, and its indexer throws for an unknown key.
+		/// when the local value is empty; a key it does not hold gives null.
 		/// </summary>
 		public string getLastStoreFieldValue(string sKey)
 		{
 			string strRet = getLocalStoreFieldValue(sKey);
 			if (StringUtils.isEmpty(strRet))
 			{
-				strRet = m_storeValuesTable[sKey];
+				m_storeValuesTable.TryGetValue(sKey, out strRet);
 			}
 			return strRet;
 		}
@@ -2464,7 +2464,8 @@ namespace ElreTro {
 
 		public	void	saveLocalStoreFieldValue(ElreTroField field, string sValue)
 		{
-			string	sKey = String.Format ("{0}_{1}_{2}", getId(), field.getTemplateId(), field.getId());
+			// Kept per store, under the key getLastStoreFieldValue reads.
+			string	sKey = String.Format ("{0}_{1}_{2}_{3}", getId(), field.getTemplateId(), field.getId(), field.getCurrentStoreKey());
 			LastFieldValueStore FieldStore = new LastFieldValueStore();
 			FieldStore.setLastFieldValue ("local_" + sKey, sValue);
 		}

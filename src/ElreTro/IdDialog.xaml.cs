@@ -23,6 +23,16 @@ namespace ElreTro
         private const Int32 HeadingContentAnimationOffset = 50;
         private String OldId = null;
 
+        public IdDialog()
+        {
+            this.InitializeComponent();
+            OldId = AppSettings.IDSetting;
+            IdField.Text = OldId ?? "";
+            NoNetwork.Visibility = ServerUtils.IsConnectedToNetwork() ? Visibility.Collapsed : Visibility.Visible;
+            LocalInboxService.Instance.RefreshStatusChanged += HandleRefreshStatusUpdate;
+            LocalInboxService.Instance.RefreshDone += HandleRefreshDone;
+        }
+
         /// <summary>
         /// Enter submits; other keys go through only if they are digits or keys that KeyHelper
         /// allows.

@@ -113,6 +113,18 @@ namespace ElreTro
         public LanguageFlyout()
         {
             InitializeComponent();
+            List<KeyValuePair<string, string>> Languages = AppSettings.LanguageList;
+            string Current = AppSettings.GetValue(AppSettings.FORCE_LANGUAGE) ?? "";
+            InitialSelection = -1;
+            for (int i = 0; i < Languages.Count; i++)
+            {
+                LanguageListBox.Items.Add(Languages[i].Value);
+                if (Languages[i].Key == Current)
+                    InitialSelection = i;
+            }
+            LanguageListBox.SelectedIndex = InitialSelection;
+            LanguageMissingPrompt.Visibility = (Languages.Count > 1) ? Visibility.Collapsed : Visibility.Visible;
+            LanguageListBox.SelectionChanged += SelectionChanged;
         }
 
         private void FlyoutButton_Click(object sender, RoutedEventArgs e)

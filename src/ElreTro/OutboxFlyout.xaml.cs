@@ -41,6 +41,7 @@ namespace ElreTro
         public OutboxFlyout()
         {
             this.InitializeComponent();
+            LocalOutboxService.Instance.StatusChanged += HandleStatusUpdate;
         }
 
         double IFlyoutPane.Width

@@ -24,6 +24,7 @@ namespace ElreTro
         private const int ContentAnimationOffset = 100;
         private const int HeadingContentAnimationOffset = 50;
         private bool bCameFromSettings = false;
+        private static readonly Uri PrivacyStatementUri = new Uri("https://www.privacy-statement.example/privacy.htm");
         
         /// <summary>
         /// Initializes a new instance of the PrivacyFlyout class.
@@ -49,6 +50,7 @@ namespace ElreTro
             // Wired in the constructor so links are handled from the first page the web view
             // loads.
             webView.ScriptNotify += webview_ScriptNotify;
+            webView.Navigate(PrivacyStatementUri);
         }
 
         /// <summary>
@@ -140,7 +142,7 @@ namespace ElreTro
         /// <param name="e">Click Event Arguments</param>
         private async void Privacy_Click(object sender, RoutedEventArgs e)
         {
-            await Windows.System.Launcher.LaunchUriAsync(new Uri("https://www.privacy-statement.example/privacy.htm"));
+            await Windows.System.Launcher.LaunchUriAsync(PrivacyStatementUri);
         }
     }
 }

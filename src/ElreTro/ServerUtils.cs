@@ -656,7 +656,7 @@ namespace ElreTro
                 if (ServerUtils.LastRetrieveError != ServerUtils.RetrieveError.XmlError)
                 {
                     App.application.AppendDebugStatus("XML Parsing Error. " + ex.Message + "\n" + RetData);
-                    App.application.AppendDebugStatus("The server delivered badly formatted XML data. A diagnostic report has been sent to the server.");
+                    App.application.AppendDebugStatus("The server delivered badly formatted XML data. A diagnostic report has been sent to the server.", true);
                     ServerUtils.LastRetrieveError = ServerUtils.RetrieveError.XmlError;
                 }
                 return null;

@@ -31,6 +31,18 @@ namespace ElreTro
         private bool bCameFromSettings = false;
         #endregion
 
+        public SettingsFlyout()
+        {
+            this.InitializeComponent();
+            IdField.Text = "ID: " + AppSettings.IDSetting;
+            LocalInboxService.Instance.RefreshStatusChanged += HandleRefreshStatusUpdate;
+            LocalInboxService.Instance.InboxStatusChanged += HandleInboxStatusUpdate;
+            LocalInboxService.Instance.RefreshDone += HandleRefreshDone;
+            LocalOutboxService.Instance.StatusChanged += OutboxStatusHandler;
+            UpdateRefreshStatus(null);
+            OutboxStatusHandler(null);
+        }
+
         #region Flyout animation declarations
 
         // Duration and distance constants.

@@ -89,13 +89,17 @@ namespace ElreTro
             receiveBarCode(barcodeActivity.Data);
         }
 
-        void BarCodeButtonClick(object sender, RoutedEventArgs e)
+        async void BarCodeButtonClick(object sender, RoutedEventArgs e)
         {
             BarCodeActivity barCodeActivity = new BarCodeActivity(this.getFieldKey());
+            barCodeActivity.Data = await UserControls.BarCodeControl.ScanAsync();
+            BarCodeCaptureCompleted(barCodeActivity);
         }
 
         void BarCodeClearButtonClick(object sender, RoutedEventArgs e)
         {
+            setValue("", false);
+            FieldChanged();
         }
         
         //--------------------------------------------------------------
@@ -192,6 +196,8 @@ namespace ElreTro
             // Register the delegate causing field changes
             //
             m_Layout.FieldChanged += FieldChanged;
+            m_Layout.ScanClick += BarCodeButtonClick;
+            m_Layout.ClearClick += BarCodeClearButtonClick;
             //
             // Establish the default value in case not launched
             //

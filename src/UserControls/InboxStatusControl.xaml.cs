@@ -10,6 +10,14 @@ namespace UserControls
 {
     public partial class InboxStatusControl : UserControl
     {
+        public InboxStatusControl()
+        {
+            this.InitializeComponent();
+            LocalInboxService.Instance.InboxStatusChanged += InboxStatusChanged;
+            LocalInboxService.Instance.RefreshStatusChanged += InboxStatusChanged;
+            LocalInboxService.Instance.RefreshDone += InboxStatusChanged;
+        }
+
         public void InboxStatusChanged(string Message)
         {
             CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(Windows.UI.Core.CoreDispatcherPriority.Normal, new Windows.UI.Core.DispatchedHandler(() =>

@@ -31,6 +31,13 @@ namespace UserControls
         private string m_Extension;
         private string m_Subtitle;
 
+        public ResourceFileControl()
+        {
+            this.InitializeComponent();
+            ElreTro.LocalInboxService.Instance.InboxStatusChanged += this.InboxStatusChanged;
+            this.Loaded += (sender, e) => InboxStatusChanged(null);
+        }
+
         public string ResourceId
         {
             get { return m_ResourceId; }

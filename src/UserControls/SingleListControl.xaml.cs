@@ -119,7 +119,7 @@ namespace UserControls
             bChoices = choices > 1;
             AddButton.Visibility = bAddNew ? Visibility.Visible : Visibility.Collapsed;
             ListContent.Visibility = bChoices ? Visibility.Visible : Visibility.Collapsed;
-            ListContent.Visibility = bChoices ? Visibility.Visible : Visibility.Collapsed;
+            MenuButton.Visibility = bChoices ? Visibility.Visible : Visibility.Collapsed;
             NextButton.Visibility = bChoices ? Visibility.Visible : Visibility.Collapsed;
         }
         /// <summary>
