@@ -1,0 +1,43 @@
+using System;
+using System.IO;
+using System.Threading;
+using ElreTro;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ElreTro.Tests
+{
+    /// <summary>
+    /// One server stand-in for the whole run, on a free loopback port, with the client's
+    /// settings read from appconfig.xml (as at start) and serverUrl pointed at it.
+    /// </summary>
+    public class ServerFixture : IDisposable
+    {
+        public readonly ElreTroServer.Server Server;
+
+        public ServerFixture()
+        {
+            string local = Path.Combine(AppContext.BaseDirectory, "LocalState");
+            if (Directory.Exists(local))
+                Directory.Delete(local, true);
+            Server = new ElreTroServer.Server(Path.Combine(AppContext.BaseDirectory, "server-data"),
+                                              Path.Combine(AppContext.BaseDirectory, "received"), 0);
+            Server.Start();
+            AppSettings.Init();
+            SpinWait.SpinUntil(() => AppSettings.GetValue("submitGpsBreadCrumbs") != "", 5000);
+            AppSettings.SetValue(AppSettings.SERVER_URL_KEY, Server.BaseUrl + "/clientInterface");
+            AppSettings.IDSetting = "5551234567";
+        }
+
+        public void Dispose()
+        {
+            Server.Dispose();
+        }
+    }
+
+    [CollectionDefinition("server")]
+    public class ServerCollection : ICollectionFixture<ServerFixture>
+    {
+    }
+}
