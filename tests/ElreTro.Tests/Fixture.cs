@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using ElreTro;
 using Xunit;
 
@@ -24,10 +25,24 @@ namespace ElreTro.Tests
             Server = new ElreTroServer.Server(Path.Combine(AppContext.BaseDirectory, "server-data"),
                                               Path.Combine(AppContext.BaseDirectory, "received"), 0);
             Server.Start();
-            AppSettings.Init();
+            Outside(AppSettings.Init);
             SpinWait.SpinUntil(() => AppSettings.GetValue("submitGpsBreadCrumbs") != "", 5000);
             AppSettings.SetValue(AppSettings.SERVER_URL_KEY, Server.BaseUrl + "/clientInterface");
             AppSettings.IDSetting = "5551234567";
+        }
+
+        /// <summary>
+        /// Runs the program's own start of a job without the test's synchronization context,
+        /// which would otherwise wait for the job's async void workers (they never end) before
+        /// the test could finish.
+        /// </summary>
+        public static void Outside(Action start)
+        {
+            Task.Run(() =>
+            {
+                SynchronizationContext.SetSynchronizationContext(null);
+                start();
+            }).Wait();
         }
 
         public void Dispose()

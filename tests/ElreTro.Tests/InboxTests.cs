@@ -15,13 +15,11 @@ namespace ElreTro.Tests
         {
             ManualResetEvent done = new ManualResetEvent(false);
             LocalInboxService.Instance.RefreshDone += m => done.Set();
-            string err = "";
-            LocalInboxService.Instance.RunWorkerCompleted += (o, e) => err = e.Error?.ToString();
-            LocalInboxService.Instance.begin();
-            Assert.True(done.WaitOne(30000), new DebugStatusStore().getDisplay("\n") + err);
+            ServerFixture.Outside(LocalInboxService.Instance.begin);
+            Assert.True(done.WaitOne(30000));
 
             FormStore forms = new FormStore();
-            Assert.True(forms.GetIndex(100) != null, AppSettings.GetValue(AppSettings.LAST_REFRESH_ERROR) + new DebugStatusStore().getDisplay("\n"));
+            Assert.NotNull(forms.GetIndex(100));
             Assert.Equal("Store Visit", forms.GetIndex(100).Title);
             Assert.Contains(new NewsStore().GetAll(), n => n.m_Title == "New planogram");
             Assert.Equal(2, new ResourceCategoriesStore().Count());
