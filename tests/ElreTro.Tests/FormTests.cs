@@ -1,0 +1,99 @@
+using System.Collections.Generic;
+using System.Linq;
+using ElreTro;
+using Xunit;
+
+namespace ElreTro.Tests
+{
+    [Collection("server")]
+    public class FormTests
+    {
+        [Fact]
+        public void OpeningAFormKeepsOrDiscardsThePreviousSessionsValues()
+        {
+            Forms.Store(Forms.Xml(100));
+            new TombstoneStore().setLastFieldValue("100_100_1", "pat@example.com");
+            ElreTroForm.saveLastTSFormValue(100, "true");
+
+            ElreTroForm kept = Forms.Load(100, false);
+            Assert.Same(kept, AppSettings.m_FormStack.Get());
+            Assert.Equal("Store Visit", kept.getTitle());
+            Assert.Equal("pat@example.com", kept.getLastTSFieldValue(kept.getField(0)));
+
+            ElreTroForm discarded = Forms.Load(100, true);
+            Assert.True(string.IsNullOrEmpty(discarded.getLastTSFieldValue(discarded.getField(0))));
+        }
+
+        [Fact]
+        public void NextStopsOnAnEmptyRequiredFieldAndVerifyFollowsTheLastGroup()
+        {
+            Forms.Store(Forms.Xml(100), Forms.Xml(300));
+            ElreTroForm visit = Forms.Load(100, true);
+            string error;
+            Assert.False(visit.executeCommand(ElreTroFormCommands.FORM_COMMAND_NEXT, out error));
+            Assert.Contains("Contact email", error);
+            Assert.Equal(0, visit.getCurrentGroupIndex());
+
+            ElreTroForm tasks = Forms.Load(300, true);
+            Assert.True(tasks.executeCommand(ElreTroFormCommands.FORM_COMMAND_NEXT, out error));
+            Assert.Equal(ElreTroForm.Display.VERIFY_DISPLAY, tasks.getDisplayMode());
+            tasks.executeCommand(ElreTroFormCommands.FORM_COMMAND_BACK, out error);
+            Assert.Equal(ElreTroForm.Display.GROUP_DISPLAY, tasks.getDisplayMode());
+        }
+
+        [Fact]
+        public void AGroupShowsOnlyWhenItsRuleFieldHoldsTheValue()
+        {
+            Forms.Store(Forms.Xml(500));
+            ElreTroForm form = Forms.Load(500, true);
+            string error;
+
+            ((BarCodeElreTroField)form.getField(0)).receiveBarCode("OK");
+            Assert.True(form.executeCommand(ElreTroFormCommands.FORM_COMMAND_NEXT, out error));
+            Assert.Equal("Where", form.getGroup(form.getCurrentGroupIndex()).getGroupTitle());
+
+            form.executeCommand(ElreTroFormCommands.FORM_COMMAND_BACK, out error);
+            ((BarCodeElreTroField)form.getField(0)).receiveBarCode("DAMAGED");
+            Assert.True(form.executeCommand(ElreTroFormCommands.FORM_COMMAND_NEXT, out error));
+            Assert.Equal("Damaged parcel", form.getGroup(form.getCurrentGroupIndex()).getGroupTitle());
+        }
+
+        [Fact]
+        public void ParsingSkipsUntypedAndUnknownFieldsAndKeepsChoiceSets()
+        {
+            Forms.Store(Forms.Xml(500));
+            ElreTroForm form = Forms.Load(500, true);
+            Assert.Equal(3, form.size());
+            IndexedListElreTroField depot = (IndexedListElreTroField)form.getField(2);
+            Assert.Equal(2, depot.getChoiceSetCount());
+            Assert.False(depot.selectChoiceSet(0));
+            Assert.Equal(new[] { "North 1", "North 2" }, depot.populateList().Select(e => e.Split('|')[0]));
+            Assert.True(depot.selectNextChoiceSet());
+            Assert.Equal(new[] { "South 1" }, depot.populateList().Select(e => e.Split('|')[0]));
+            depot.selectNextChoiceSet();
+            Assert.Equal(2, depot.populateList().Count);
+        }
+
+        [Fact]
+        public void OnlyAddedOrUpdatedFormsAreStored()
+        {
+            Forms.Store(Forms.Xml(100), Forms.Xml(300).Replace("command=\"add\"", "command=\"delete\""));
+            Assert.NotNull(new FormStore().GetIndex(100));
+            Assert.Null(new FormStore().GetIndex(300));
+        }
+
+        [Fact]
+        public void SubmittingATaskHidesItsChoiceInTheTaskList()
+        {
+            Forms.Store(Forms.Xml(100), Forms.Xml(300));
+            ElreTroForm visit = Forms.Load(100, true, "T1");
+            OutboxItem item = Forms.Submit(visit);
+            Assert.Contains("taskId=\"T1\"", item.m_sSubmissionXml);
+
+            ElreTroForm tasks = Forms.Load(300, true);
+            List<string> open = ((KeyedList)tasks.getField(0)).populateList();
+            Assert.Single(open);
+            Assert.Contains("T2", open[0]);
+        }
+    }
+}
