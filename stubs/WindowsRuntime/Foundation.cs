@@ -120,6 +120,8 @@ namespace System
     {
         private static Task TaskOf(IAsyncInfo source)
         {
+            if (source is global::Windows.Storage.Streams.DataReaderLoadOperation)
+                return ((global::Windows.Storage.Streams.DataReaderLoadOperation)source).Task;
             return ((TaskAsyncInfo)source).Task;
         }
 

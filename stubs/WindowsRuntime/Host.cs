@@ -214,3 +214,26 @@ namespace Windows.UI.Composition
     {
     }
 }
+
+namespace Windows.Foundation
+{
+    internal static class NoActivation
+    {
+        /// <summary>
+        /// No Windows Runtime runs here to activate the UI classes of the real projection
+        /// (Windows.UI.Xaml). Their activation goes through WinRT.Runtime's module object, whose
+        /// construction and finalizer call COM; a module object that was never constructed makes
+        /// each activation fail with an exception instead of crashing the process.
+        /// </summary>
+        [global::System.Runtime.CompilerServices.ModuleInitializer]
+        internal static void Initialize()
+        {
+            Type module = Type.GetType("WinRT.WinRTModule, WinRT.Runtime");
+            if (module == null)
+                return;
+            object instance = global::System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(module);
+            GC.SuppressFinalize(instance);
+            module.GetField("_instance", global::System.Reflection.BindingFlags.NonPublic | global::System.Reflection.BindingFlags.Static).SetValue(null, instance);
+        }
+    }
+}

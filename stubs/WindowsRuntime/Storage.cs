@@ -377,6 +377,11 @@ namespace System.IO
             return Task.FromResult<Stream>(new FileStream(windowsRuntimeFile.Path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete));
         }
 
+        public static Task<Stream> OpenStreamForReadAsync(this global::Windows.Storage.IStorageFolder rootDirectory, string relativePath)
+        {
+            return Task.Run<Stream>(() => new FileStream(Path.Combine(rootDirectory.Path, relativePath), FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete));
+        }
+
         public static Task<Stream> OpenStreamForWriteAsync(this global::Windows.Storage.IStorageFile windowsRuntimeFile)
         {
             return Task.FromResult<Stream>(new FileStream(windowsRuntimeFile.Path, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.ReadWrite | FileShare.Delete));
@@ -391,6 +396,13 @@ namespace System.Runtime.InteropServices.WindowsRuntime
         public static IBuffer AsBuffer(this byte[] source)
         {
             return new global::Windows.Storage.Streams.Buffer(source);
+        }
+
+        public static IBuffer AsBuffer(this byte[] source, int offset, int length)
+        {
+            byte[] bytes = new byte[length];
+            Array.Copy(source, offset, bytes, 0, length);
+            return new global::Windows.Storage.Streams.Buffer(bytes);
         }
 
         public static byte[] ToArray(this IBuffer source)
