@@ -19,9 +19,9 @@ namespace ElreTro.Tests
 
         public ServerFixture()
         {
-            string local = Path.Combine(AppContext.BaseDirectory, "LocalState");
-            if (Directory.Exists(local))
-                Directory.Delete(local, true);
+            foreach (string folder in new[] { "LocalState", "received" })
+                if (Directory.Exists(Path.Combine(AppContext.BaseDirectory, folder)))
+                    Directory.Delete(Path.Combine(AppContext.BaseDirectory, folder), true);
             Server = new ElreTroServer.Server(Path.Combine(AppContext.BaseDirectory, "server-data"),
                                               Path.Combine(AppContext.BaseDirectory, "received"), 0);
             Server.Start();

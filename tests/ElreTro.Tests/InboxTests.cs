@@ -10,13 +10,22 @@ namespace ElreTro.Tests
     [Collection("server")]
     public class InboxTests
     {
+        /// <summary>Check Now, with the inbox worker started as at launch.</summary>
+        private static void Refresh()
+        {
+            ManualResetEvent done = new ManualResetEvent(false);
+            LocalInboxService.LocalInboxServiceStatusHandler handler = m => done.Set();
+            LocalInboxService.Instance.RefreshDone += handler;
+            ServerFixture.Outside(LocalInboxService.Instance.begin);
+            LocalInboxService.Instance.RefreshFormsNow();
+            Assert.True(done.WaitOne(30000));
+            LocalInboxService.Instance.RefreshDone -= handler;
+        }
+
         [Fact]
         public void RefreshStoresFormsNewsResourcesAndDownloadsFiles()
         {
-            ManualResetEvent done = new ManualResetEvent(false);
-            LocalInboxService.Instance.RefreshDone += m => done.Set();
-            ServerFixture.Outside(LocalInboxService.Instance.begin);
-            Assert.True(done.WaitOne(30000));
+            Refresh();
 
             FormStore forms = new FormStore();
             Assert.NotNull(forms.GetIndex(100));
@@ -29,6 +38,33 @@ namespace ElreTro.Tests
             string file = Path.Combine(AppContext.BaseDirectory, "LocalState", guide.m_Filename);
             Assert.True(SpinWait.SpinUntil(() => File.Exists(file) && new FileInfo(file).Length > 0, 30000));
             Assert.StartsWith("Shelf guide", File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void RefreshTakesTheConfigurationAndUserThatTheServerSends()
+        {
+            AppSettings.SetValue(AppSettings.WELCOME_TEXT_KEY, "from appconfig");
+            Refresh();
+            Assert.Equal("ElreTro|Served by the stand-in||", AppSettings.GetValue(AppSettings.WELCOME_TEXT_KEY));
+            Assert.Equal("Pat Field", AppSettings.GetValue("serverSentUserName"));
+        }
+
+        [Fact]
+        public void RefreshFromAnUnreachableServerRecordsTheErrorAndKeepsTheForms()
+        {
+            Forms.Store(Forms.Xml(100));
+            string url = AppSettings.GetServerUrl();
+            AppSettings.SetValue(AppSettings.SERVER_URL_KEY, "http://127.0.0.1:" + ElreTroServer.Server.FreePort() + "/clientInterface");
+            try
+            {
+                Refresh();
+            }
+            finally
+            {
+                AppSettings.SetValue(AppSettings.SERVER_URL_KEY, url);
+            }
+            Assert.Equal("Unable to connect to the server.", AppSettings.GetValue(AppSettings.LAST_REFRESH_ERROR));
+            Assert.NotNull(new FormStore().GetIndex(100));
         }
     }
 }

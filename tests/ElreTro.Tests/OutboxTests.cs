@@ -65,13 +65,15 @@ namespace ElreTro.Tests
         }
 
         [Fact]
-        public void C_SendDiagnosticsUploadsAManualReport()
+        public void C_SendDiagnosticsUploadsAManualReportOfTheDiagnosticsText()
         {
             ServerFixture.Outside(() => App.application.AppendDebugStatus("User requested a diagnostic upload.", true, true));
             string report = Received(body => body.Contains("manualDiagnostic=\"true\""));
             Assert.NotNull(report);
             Assert.Contains("applicationId=\"10\"", report);
             Assert.Contains("User requested a diagnostic upload.", report);
+            Assert.Contains("ID: 5551234567", report);
+            Assert.Contains(AppSettings.GetAppGuid(), report);
         }
 
         [Fact]
