@@ -191,10 +191,13 @@ public class XamlPass1 : Task
             sb.AppendLine("        " + find);
         sb.AppendLine("    }");
         sb.AppendLine("    public void Connect(int connectionId, object target) {");
-        sb.AppendLine("        switch (connectionId) {");
-        foreach (string connect in connects)
-            sb.AppendLine("        " + connect);
-        sb.AppendLine("        }");
+        if (connects.Count > 0)
+        {
+            sb.AppendLine("        switch (connectionId) {");
+            foreach (string connect in connects)
+                sb.AppendLine("        " + connect);
+            sb.AppendLine("        }");
+        }
         sb.AppendLine("        this._contentLoaded = true;");
         sb.AppendLine("    }");
         if (isApp)
