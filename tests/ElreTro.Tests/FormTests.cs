@@ -95,5 +95,21 @@ namespace ElreTro.Tests
             Assert.Single(open);
             Assert.Contains("T2", open[0]);
         }
-    }
+    
+        [Fact]
+        public void ALastKnownStoreValueComesBackForItsStoreOnly()
+        {
+            Forms.Store(Forms.Xml(600));
+            ElreTroForm form = Forms.Load(600, true);
+            form.getField(0).setValueFromDisplay("Store 12", true);
+            ((BarCodeElreTroField)form.getField(1)).receiveBarCode("A-7");
+            Forms.Submit(form);
+
+            form = Forms.Load(600, true);
+            form.getField(0).setValueFromDisplay("Store 12", true);
+            Assert.Equal("A-7", form.getLastStoreFieldValue(form.getField(1)));
+            form.getField(0).setValueFromDisplay("Store 14", true);
+            Assert.Null(form.getLastStoreFieldValue(form.getField(1)));
+        }
+}
 }
