@@ -36,6 +36,8 @@ namespace ElreTro
             ((App)Application.Current).HideWaitPopup();
             if (m_Form == null || !(e.Parameter is long) || m_Form.getId() != (long)e.Parameter)
             {
+                // A page restored after the app was ended has no loaded form behind it.
+                var ignored = Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => Frame.Navigate(typeof(MainPage), "AllGroups"));
                 return;
             }
             ((TextBlock)FindName("TitleText")).Text = m_Form.getTitle();
