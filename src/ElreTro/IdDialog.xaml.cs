@@ -26,7 +26,7 @@ namespace ElreTro
         public IdDialog()
         {
             this.InitializeComponent();
-            OldId = AppSettings.IDSetting;
+            OldId = AppSettings.RealIDSetting;
             IdField.Text = OldId ?? "";
             NoNetwork.Visibility = ServerUtils.IsConnectedToNetwork() ? Visibility.Collapsed : Visibility.Visible;
             LocalInboxService.Instance.RefreshStatusChanged += HandleRefreshStatusUpdate;
