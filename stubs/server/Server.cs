@@ -104,8 +104,15 @@ namespace ElreTroServer
             }
             catch (Exception e)
             {
-                context.Response.StatusCode = 500;
-                Send(context.Response, e.Message);
+                try
+                {
+                    context.Response.StatusCode = 500;
+                    Send(context.Response, e.Message);
+                }
+                catch (Exception)
+                {
+                    // The client went away, or the server is closing.
+                }
             }
         }
 
