@@ -327,6 +327,11 @@ namespace ElreTro
 
             OutboxStore Store = new OutboxStore();
             List<OutboxItem> items = Store.GetAll();
+            if (items.Count == 0)
+            {
+                // Nothing is left in an older format, so items queued from now on need no conversion.
+                AppSettings.SetValue(AppSettings.OUTBOX_VERSION, CURRENT_OUTBOX_VERSION);
+            }
 
             return (items.Count > 0);
         }
@@ -416,6 +421,8 @@ namespace ElreTro
                             {
                                 StatusStore.updateStatus(String.Format("\"{0}\" ignored. Forms submitted with ID 0000000001 are ignored. The forms do not come from the server and would be rejected.", item.getName()));
                             }
+                            Store.removeItem(item.m_ItemId);
+                            new PhotoStore().RemovePhotosForOutboxItemId(item.m_ItemId);
                             bWasProcessed = true;
                         }
                         else

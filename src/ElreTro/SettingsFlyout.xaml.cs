@@ -40,7 +40,7 @@ namespace ElreTro
             LocalInboxService.Instance.RefreshDone += HandleRefreshDone;
             LocalOutboxService.Instance.StatusChanged += OutboxStatusHandler;
             UpdateRefreshStatus(null);
-            OutboxStatusHandler(null);
+            OutboxStatusHandler(LocalOutboxService.Instance.GetStatus());
         }
 
         #region Flyout animation declarations

@@ -37,12 +37,12 @@ namespace ElreTro.Tests
         }
 
         /// <summary>Submits the form as the submit dialog's OK does; returns the queued item.</summary>
-        public static OutboxItem Submit(ElreTroForm form)
+        public static OutboxItem Submit(ElreTroForm form, string id = null)
         {
             List<long> before = new OutboxStore().GetAll().Select(i => (long)i.m_ItemId).ToList();
             ManualResetEvent done = new ManualResetEvent(false);
             SaveRecordHandler handler = new SaveRecordHandler(form, null, (ok, message) => done.Set());
-            ServerFixture.Outside(() => handler.begin(new SaveRecordRunnable(form, handler, AppSettings.IDSetting, false)));
+            ServerFixture.Outside(() => handler.begin(new SaveRecordRunnable(form, handler, id ?? AppSettings.IDSetting, false)));
             Assert.True(done.WaitOne(10000));
             return new OutboxStore().GetAll().FirstOrDefault(i => !before.Contains(i.m_ItemId));
         }

@@ -21,7 +21,7 @@ namespace ElreTro.Tests
             m_Fixture = fixture;
         }
 
-        private static OutboxItem SubmitParcel(long formId, string code)
+        private static OutboxItem SubmitParcel(long formId, string code, string id = null)
         {
             Forms.Store(Forms.Xml(400), Forms.Xml(400).Replace("id=\"400\"", "id=\"999\"").Replace("templateId=\"400\"", "templateId=\"999\""));
             ElreTroForm form = Forms.Load(formId, true);
@@ -29,7 +29,7 @@ namespace ElreTro.Tests
             string error;
             Assert.True(form.executeCommand(ElreTroFormCommands.FORM_COMMAND_VERIFY, out error), error);
             Assert.Equal(ElreTroForm.Display.VERIFY_DISPLAY, form.getDisplayMode());
-            return Forms.Submit(form);
+            return Forms.Submit(form, id);
         }
 
         private string Received(Func<string, bool> match)
@@ -83,6 +83,25 @@ namespace ElreTro.Tests
             LocalOutboxService.Instance.ClearOutbox();
             Assert.Equal(0, new OutboxStore().Count());
             Assert.Contains("\"Delivery\" deleted.", new OutboxStatusStore().getDisplay("\n"));
+        }
+
+        [Fact]
+        public void E_AnItemQueuedAfterStartIsNotConvertedAgainAtTheNextStart()
+        {
+            Assert.False(LocalOutboxService.IsOutboxUpdateNeeded());
+            OutboxItem item = SubmitParcel(999, "222");
+            Assert.NotNull(new OutboxStore().getItem(item.m_ItemId));
+            Assert.False(LocalOutboxService.IsOutboxUpdateNeeded());
+            LocalOutboxService.Instance.ClearOutbox();
+        }
+
+        [Fact]
+        public void F_AnItemSubmittedUnderTheTestIdLeavesTheOutboxWithoutAnUpload()
+        {
+            OutboxItem item = SubmitParcel(400, "333", "0000000001");
+            Assert.True(SpinWait.SpinUntil(() => new OutboxStore().getItem(item.m_ItemId) == null, 30000));
+            Assert.Contains("\"Delivery\" ignored.", new OutboxStatusStore().getDisplay("\n"));
+            Assert.DoesNotContain(Directory.GetFiles(m_Fixture.Server.ReceivedFolder).Select(File.ReadAllText), body => body.Contains(">333<"));
         }
     }
 }
