@@ -6,25 +6,29 @@ using Windows.Graphics.Display;
 using Windows.Graphics.Imaging;
 using Windows.Storage;
 using Windows.Storage.Streams;
-using Windows.UI.Core;
+using Windows.UI;
 using Windows.UI.Xaml;
+using Windows.UI.Xaml.Input;
+using Windows.UI.Xaml.Media;
 using Windows.UI.Xaml.Media.Imaging;
+using Windows.UI.Xaml.Shapes;
 using Windows.UI.Xaml.Navigation;
 
 namespace ElreTro
 {
     /// <summary>
-    /// The user signs on the canvas; Save hands the drawing, as an image file, back to the
+    /// The user signs on the canvas, each stroke a line on the white area, so that the captured
+    /// image holds it; Save hands the drawing, as an image file, back to the
     /// PhotoControl that opened the page.
     /// </summary>
     public sealed partial class DrawingPage : LayoutAwarePage
     {
         private PhotoControl m_PhotoControl;
+        private Polyline m_Stroke;
 
         public DrawingPage()
         {
             this.InitializeComponent();
-            TheInkCanvas.InkPresenter.InputDeviceTypes = CoreInputDeviceTypes.Mouse | CoreInputDeviceTypes.Pen | CoreInputDeviceTypes.Touch;
         }
 
         protected override void OnNavigatedTo(NavigationEventArgs e)
@@ -35,7 +39,27 @@ namespace ElreTro
 
         private void ClearButton_Click(object sender, RoutedEventArgs e)
         {
-            TheInkCanvas.InkPresenter.StrokeContainer.Clear();
+            DrawingArea.Children.Clear();
+        }
+
+        private void DrawingArea_PointerPressed(object sender, PointerRoutedEventArgs e)
+        {
+            DrawingArea.CapturePointer(e.Pointer);
+            m_Stroke = new Polyline() { Stroke = new SolidColorBrush(Colors.Black), StrokeThickness = 3 };
+            m_Stroke.Points.Add(e.GetCurrentPoint(DrawingArea).Position);
+            DrawingArea.Children.Add(m_Stroke);
+        }
+
+        private void DrawingArea_PointerMoved(object sender, PointerRoutedEventArgs e)
+        {
+            if (m_Stroke != null)
+                m_Stroke.Points.Add(e.GetCurrentPoint(DrawingArea).Position);
+        }
+
+        private void DrawingArea_PointerReleased(object sender, PointerRoutedEventArgs e)
+        {
+            m_Stroke = null;
+            DrawingArea.ReleasePointerCapture(e.Pointer);
         }
 
         private void CancelButton_Click(object sender, RoutedEventArgs e)

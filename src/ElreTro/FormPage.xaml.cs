@@ -28,7 +28,7 @@ namespace ElreTro
         private StackPanel GroupPanel { get { return (StackPanel)FindName("GroupPanel"); } }
         private StackPanel CommandPanel { get { return (StackPanel)FindName("CommandPanel"); } }
 
-        protected override void OnNavigatedTo(NavigationEventArgs e)
+        protected override async void OnNavigatedTo(NavigationEventArgs e)
         {
             base.OnNavigatedTo(e);
             m_Form = AppSettings.m_FormStack.Get();
@@ -38,6 +38,14 @@ namespace ElreTro
             {
                 // A page restored after the app was ended has no loaded form behind it.
                 var ignored = Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () => Frame.Navigate(typeof(MainPage), "AllGroups"));
+                return;
+            }
+            if (!m_Form.isAvailable())
+            {
+                // launch showed no group, so there is nothing to show but the reason.
+                string message = m_Form.getUnavailableMessage();
+                await MessageBox.Show(m_Form.getTitle(), string.IsNullOrEmpty(message) ? "Form \"" + m_Form.getTitle() + "\" is unavailable." : message);
+                LeaveForm(false);
                 return;
             }
             ((TextBlock)FindName("TitleText")).Text = m_Form.getTitle();
@@ -69,7 +77,8 @@ namespace ElreTro
         }
 
         /// <summary>
-        /// A changed value may show or hide other fields and groups.
+        /// A changed value may show or hide other fields and groups; only then is the page laid
+        /// out again, so the control the user moved into keeps its focus.
         /// </summary>
         private void FieldUpdated(ElreTroField Field)
         {
@@ -77,11 +86,23 @@ namespace ElreTro
             {
                 if (m_Form.getDisplayMode() != ElreTroForm.Display.GROUP_DISPLAY)
                     return;
+                string before = HiddenStates();
                 ((WinRTElreTroForm)m_Form).checkAllForHide(m_Form.getLayoutType());
                 foreach (ElreTroField field in m_Form.getFields())
                     field.checkForHide(m_Form.getLayoutType());
-                ShowForm();
+                if (HiddenStates() != before)
+                    ShowForm();
             });
+        }
+
+        private string HiddenStates()
+        {
+            string states = "";
+            for (int i = 0; i < m_Form.groupCount(); i++)
+                states += m_Form.getGroup(i).isHidden() ? "1" : "0";
+            foreach (ElreTroField field in m_Form.getFields())
+                states += field.isHidden() ? "1" : "0";
+            return states;
         }
 
         private void DetachViews()
@@ -160,8 +181,14 @@ namespace ElreTro
                     LeaveForm(false);
                 return;
             }
-            string sError;
-            if (!m_Form.executeCommand(Command, out sError))
+            // A single-page form shows every group, so Verify checks every group that is shown.
+            string sError = "";
+            long ErrorFieldId;
+            if (Command == ElreTroFormCommands.FORM_COMMAND_VERIFY && m_Form.isSinglePage())
+                for (int i = 0; i < m_Form.groupCount() && sError == ""; i++)
+                    if (!m_Form.getGroup(i).isHidden())
+                        m_Form.getGroup(i).validate(out sError, out ErrorFieldId);
+            if (sError != "" || !m_Form.executeCommand(Command, out sError))
                 await MessageBox.Show(m_Form.getTitle(), sError);
             ShowForm();
         }

@@ -30,7 +30,6 @@ namespace ElreTro
             IdField.Text = OldId ?? "";
             NoNetwork.Visibility = ServerUtils.IsConnectedToNetwork() ? Visibility.Collapsed : Visibility.Visible;
             LocalInboxService.Instance.RefreshStatusChanged += HandleRefreshStatusUpdate;
-            LocalInboxService.Instance.RefreshDone += HandleRefreshDone;
         }
 
         /// <summary>
@@ -175,7 +174,8 @@ namespace ElreTro
                 TestIdWarning.Visibility = Visibility.Visible;
             }
 
-            // Trigger the forms refresh for the new ID
+            // Trigger the forms refresh for the new ID; the dialog closes when it is done.
+            LocalInboxService.Instance.RefreshDone += HandleRefreshDone;
             LocalInboxService.Instance.RefreshFormsNow();
 
             

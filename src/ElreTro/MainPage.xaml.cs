@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using ElreTro.Data;
 using UserControls;
@@ -54,13 +55,17 @@ namespace ElreTro
         }
 
         /// <summary>
-        /// Lists the files of a resource category; a tap opens the file.
+        /// Lists the files of a resource category and of its sub-categories; a tap opens the file.
         /// </summary>
         private void ShowResources(long CategoryId, string Title)
         {
+            List<ResourceCategoryItem> categories = new ResourceCategoriesStore().GetAll();
+            List<long> ids = new List<long>() { CategoryId };
+            for (int i = 0; i < ids.Count; i++)
+                ids.AddRange(categories.Where(c => c.m_ParentCategoryID == ids[i]).Select(c => c.m_CategoryID));
             StackPanel list = new StackPanel() { Margin = new Thickness(40) };
             list.Children.Add(new TextBlock() { Text = Title, Style = (Style)Application.Current.Resources["SubheaderTextStyle"] });
-            foreach (ResourceItem item in new ResourcesStore().GetAll().Where(r => r.m_CategoryID == CategoryId && !r.m_bHidden && !r.m_bDelete))
+            foreach (ResourceItem item in new ResourcesStore().GetAll().Where(r => ids.Contains(r.m_CategoryID) && !r.m_bHidden && !r.m_bDelete))
             {
                 ResourceFileControl file = new ResourceFileControl();
                 file.ResourceId = item.m_FileID;
@@ -70,7 +75,7 @@ namespace ElreTro
                 file.Tapped += ResourceFile_Tapped;
                 list.Children.Add(file);
             }
-            Popup popup = new Popup() { IsLightDismissEnabled = true };
+            Popup popup = m_ResourcesPopup = new Popup() { IsLightDismissEnabled = true };
             popup.Child = new Border()
             {
                 Width = Window.Current.Bounds.Width / 2,
@@ -80,6 +85,8 @@ namespace ElreTro
             };
             popup.IsOpen = true;
         }
+
+        private Popup m_ResourcesPopup;
 
         private static readonly string[] VideoExtensions = { "mp4", "wmv", "avi", "mov", "m4v" };
 
@@ -93,6 +100,7 @@ namespace ElreTro
             }
             if (VideoExtensions.Contains((item.m_Extension ?? "").ToLowerInvariant()))
             {
+                m_ResourcesPopup.IsOpen = false;
                 Frame.Navigate(typeof(VideoPlayer), "ms-appdata:///local/" + item.m_Filename);
                 return;
             }

@@ -87,7 +87,7 @@ namespace ElreTro
             m_Layout = new UserControls.MultiLineTextControl();
             m_Layout.Prompt = m_sPrompt;
             m_Layout.Required = isRequired();
-            m_Layout.LostFocus += TextControl_LostFocus;
+            m_Layout.FieldChanged += FieldChanged;
             setValueToDefault();
 
             return m_Layout;

@@ -129,7 +129,7 @@ namespace ElreTro
             m_Layout.Prompt = m_sPrompt;
             m_Layout.Required = isRequired();
             m_Layout.SetFieldInformation(this);
-            m_Layout.LostFocus += TextControl_LostFocus;
+            m_Layout.FieldChanged += FieldChanged;
             setValueToDefault();
 
             return m_Layout;
