@@ -1,5 +1,5 @@
 // STAND-IN for the Visual Studio UWP XAML compiler's first pass, which no registry serves.
-// Compiled by MSBuild's RoslynCodeTaskFactory from XamlPass1.targets; see the comment there.
+// Compiled with Csc into obj/ by XamlPass1.targets, then loaded as an MSBuild task; see the comment there.
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -88,9 +88,9 @@ namespace ElreTroServer
                 string path = request.Url.AbsolutePath;
 
                 if (path.StartsWith("/files/"))
-                    SendFile(context.Response, Path.Combine(m_DataFolder, "files", Path.GetFileName(Uri.UnescapeDataString(path.Substring(7)))));
+                    SendFile(context.Response, Path.Combine(m_DataFolder, "files", Path.GetFileName(Path.GetDirectoryName(path)), Path.GetFileName(Uri.UnescapeDataString(path))));
                 else if (path == "/query")
-                    SendFile(context.Response, Path.Combine(m_DataFolder, "query.xml"));
+                    SendFile(context.Response, Query(request));
                 else if (command == "testConnection")
                     Send(context.Response, "<Response><SuccessfulConnection/></Response>");
                 else if (command == FormsCommand)
@@ -117,8 +117,23 @@ namespace ElreTroServer
         }
 
         /// <summary>
+        /// The answer for the key a display field sends (in its keyQueryParameter, whatever that
+        /// is named): query/&lt;key&gt;.xml, or query.xml when there is no file for the key.
+        /// </summary>
+        private string Query(HttpListenerRequest Request)
+        {
+            foreach (string name in Request.QueryString.AllKeys)
+            {
+                string file = Path.Combine(m_DataFolder, "query", Path.GetFileName(Request.QueryString[name] ?? "") + ".xml");
+                if (File.Exists(file))
+                    return file;
+            }
+            return Path.Combine(m_DataFolder, "query.xml");
+        }
+
+        /// <summary>
         /// inbox.xml (user, languages, categories, news, configuration values) with the forms of
-        /// forms/ and the files of files/ added.
+        /// forms/ and the files of files/&lt;category id&gt;/ added.
         /// </summary>
         private XDocument Inbox()
         {
@@ -130,17 +145,18 @@ namespace ElreTroServer
 
             XElement files = new XElement("UploadedFiles");
             int id = 1;
-            foreach (string file in Directory.GetFiles(Path.Combine(m_DataFolder, "files")).OrderBy(f => f))
+            foreach (string file in Directory.GetFiles(Path.Combine(m_DataFolder, "files"), "*", SearchOption.AllDirectories).OrderBy(f => f))
             {
                 FileInfo info = new FileInfo(file);
+                string category = info.Directory.Name;
                 files.Add(new XElement("File",
                     new XAttribute("id", id++),
-                    new XAttribute("categoryId", 1),
+                    new XAttribute("categoryId", category),
                     new XAttribute("title", Path.GetFileNameWithoutExtension(file)),
                     new XAttribute("fileExtension", info.Extension.TrimStart('.')),
                     new XAttribute("fileLength", info.Length),
                     new XAttribute("timestamp", info.LastWriteTimeUtc.Ticks),
-                    new XAttribute("downloadUrl", BaseUrl + "/files/" + Uri.EscapeDataString(info.Name))));
+                    new XAttribute("downloadUrl", BaseUrl + "/files/" + category + "/" + Uri.EscapeDataString(info.Name))));
             }
             doc.Root.Add(files);
             return doc;
@@ -212,7 +228,7 @@ namespace ElreTroServer
         {
             string here = AppContext.BaseDirectory;
             int port = args.Length > 0 ? int.Parse(args[0]) : 8080;
-            string data = args.Length > 1 ? args[1] : Path.Combine(here, "server-data");
+            string data = args.Length > 1 ? args[1] : Path.Combine(here, "data");
             string received = args.Length > 2 ? args[2] : Path.Combine(Path.GetTempPath(), "elretro-received");
             using (Server server = new Server(data, received, port))
             {

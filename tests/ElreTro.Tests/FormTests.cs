@@ -95,7 +95,7 @@ namespace ElreTro.Tests
             Assert.Single(open);
             Assert.Contains("T2", open[0]);
         }
-    
+
         [Fact]
         public void ALastKnownStoreValueComesBackForItsStoreOnly()
         {
@@ -111,5 +111,5 @@ namespace ElreTro.Tests
             form.getField(0).setValueFromDisplay("Store 14", true);
             Assert.Null(form.getLastStoreFieldValue(form.getField(1)));
         }
-}
+    }
 }

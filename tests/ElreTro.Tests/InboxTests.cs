@@ -25,6 +25,7 @@ namespace ElreTro.Tests
         [Fact]
         public void RefreshStoresFormsNewsResourcesAndDownloadsFiles()
         {
+            AppSettings.SetValue(AppSettings.WELCOME_TEXT_KEY, "from appconfig");
             Refresh();
 
             FormStore forms = new FormStore();
@@ -33,20 +34,13 @@ namespace ElreTro.Tests
             Assert.Contains(new NewsStore().GetAll(), n => n.m_Title == "New planogram");
             Assert.Equal(2, new ResourceCategoriesStore().Count());
             Assert.Equal("pat.field@example.com", AppSettings.GetValue("serverSentEmail"));
+            Assert.Equal("Pat Field", AppSettings.GetValue("serverSentUserName"));
+            Assert.Equal("ElreTro|Served by the stand-in||", AppSettings.GetValue(AppSettings.WELCOME_TEXT_KEY));
 
             ResourceItem guide = new ResourcesStore().GetAll().Single(r => r.m_Title == "guide");
             string file = Path.Combine(AppContext.BaseDirectory, "LocalState", guide.m_Filename);
             Assert.True(SpinWait.SpinUntil(() => File.Exists(file) && new FileInfo(file).Length > 0, 30000));
             Assert.StartsWith("Shelf guide", File.ReadAllText(file));
-        }
-
-        [Fact]
-        public void RefreshTakesTheConfigurationAndUserThatTheServerSends()
-        {
-            AppSettings.SetValue(AppSettings.WELCOME_TEXT_KEY, "from appconfig");
-            Refresh();
-            Assert.Equal("ElreTro|Served by the stand-in||", AppSettings.GetValue(AppSettings.WELCOME_TEXT_KEY));
-            Assert.Equal("Pat Field", AppSettings.GetValue("serverSentUserName"));
         }
 
         [Fact]
