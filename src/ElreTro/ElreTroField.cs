@@ -948,7 +948,8 @@ namespace ElreTro
                     // Clear all others
                     for (int i = 0; i < bChecks.Length; i++)
                     {
-                        if (bChecks[i] == true)
+                        if (i != EitherOrItem && bChecks[i] == true)
+
                         {
                             bOperationWasEitherOr = true;
                             bChecks[i] = false;

@@ -148,8 +148,13 @@ namespace ElreTro {
             newChoice[1] = listAddIndex.Add_value;
             newChoice[3] = "";
             newChoice[4] = listAddIndex.Add_Id;
-            // When m_choices is null and additions exist, this line throws.
+            // A set cleared to null gets a list of its own for the additions.
+            if (m_choices == null)
+            {
+              m_choices = new List<Object>();
+            }
             m_choices.Add(newChoice);
+
             list.Add(StringUtils.strReplace(listAddIndex.Add_value, "\r\n", "\n"));
           }
         }
@@ -238,7 +243,7 @@ namespace ElreTro {
       {
         m_sValue = sValue;
 
-        if (string.IsNullOrEmpty(sValue))
+        if (!bfound)
         {
           setCurrentIndexValue(-1);
           m_CachedValue = sValue;
@@ -322,13 +327,14 @@ namespace ElreTro {
       if (string.IsNullOrEmpty(sValue) || !StringUtils.areEqual(sValue, m_sValue)) {
         m_sValue = sValue;
 
-        if (string.IsNullOrEmpty(sValue))
+        if (!bfound)
         {
           setCurrentIndexValue(-1);
           m_CachedValue = sValue;
         }
 
         handleChange();
+
 
         if (m_isStoreField)
         {
@@ -803,13 +809,17 @@ namespace ElreTro {
       string sValidationMessage = "";
 
       string sFieldKey = field.getForm().getId() + "_" + field.getTemplateId() + "_" + field.getId();
-      // The indexer throws KeyNotFoundException rather than returning null when the key is absent,
-      // so the null checks below do not cover missing entries.
-      Dictionary<string, Object> indexedValidationtable = (Dictionary<string, Object>)m_validationIndexTable[sFieldKey];
+      // The form stores each field key's rules as a table of ValidationRequirement by choice value;
+      // a key or value without rules gives no message.
+      Object oTable = null;
+      m_validationIndexTable.TryGetValue(sFieldKey, out oTable);
+      Dictionary<string, ValidationRequirement> indexedValidationtable = oTable as Dictionary<string, ValidationRequirement>;
       if (indexedValidationtable != null)
       {
         string sCurrentIndex = getValueDisplay();
-        ValidationRequirement valReq = (ValidationRequirement)indexedValidationtable[sCurrentIndex];
+        ValidationRequirement valReq = null;
+        indexedValidationtable.TryGetValue(sCurrentIndex, out valReq);
+
         if (valReq != null)
         {
           sValidationMessage = valReq.Validate(field.getValueDisplay());

@@ -880,9 +880,10 @@ namespace ElreTro {
 
 				RepeatingSequence  aRSeq = null;
 				aRSeq = new RepeatingSequence (this, fieldRef);
-				// The return tag is "groupId_templateId" (e.g. "3_10"). Each group list entry is
-				// "templateId_groupId" separated by '|', e.g. "10_3|10_4". Each order matches the
-				// argument order of the getGroupByIds call it feeds.
+				// The return tag, like each group list entry (separated by '|', e.g. "10_3|10_4"),
+				// is "templateId_groupId" (e.g. "10_3"): its first part, read into GroupId, is
+				// passed as getGroupByIds' template id.
+
 				string[] GroupKey = StringUtils.split (ReturnGroupTag, '_');
 				long GroupId = long.Parse (GroupKey[0]);
 				long TemplateId = long.Parse (GroupKey[1]);
@@ -1511,7 +1512,8 @@ namespace ElreTro {
 			else if (command == ElreTroFormCommands.FORM_COMMAND_SAVE_REPEATING_SEQUENCE)
 			{
 				if ((CurrentGroup != null) && (CurrentGroup.getRepeatingSequence() != null)) {
-					CurrentGroup.getRepeatingSequence().save(0);
+					CurrentGroup.getRepeatingSequence().save(AppSettings.GetGlobalRepeatingSequenceId());
+
 				}
 			}
 			else
@@ -2637,7 +2639,7 @@ namespace ElreTro {
 				XmlSubmission += "<GlobalValues>\r\n";
 				foreach (KeyValuePair<string, string> keyVal in AppSettings.globalValueIds) {
 					KeyValuePair<string, string>	kvPair = (KeyValuePair<string,string>)keyVal;
-					XmlSubmission = XmlSubmission + "<Value key=\"" + kvPair.Key + "\">" + kvPair.Value + "</Value>\r\n";
+					XmlSubmission = XmlSubmission + "<Value key=\"" + XMLUtils.formatXmlString(kvPair.Key) + "\">" + XMLUtils.formatXmlString(kvPair.Value) + "</Value>\r\n";
 				}
 				XmlSubmission += "</GlobalValues>\r\n";
 			}

@@ -185,13 +185,13 @@ namespace ElreTro
         }
         
         /// <summary>
-        /// Records a delete marker under the given id, or under -1 when no id is given. Any earlier
-        /// entry for that id is replaced. A second delete with a null id throws, because key -1
-        /// already exists.
+        /// Records a delete marker under the given id, or under a new global repeating sequence id
+        /// when no id is given. Any earlier entry for that id is replaced.
         /// </summary>
         public void deleteItem(string sDeletionId, int? itemIdInteger)
         {
-            int nItemId = -1;
+            long nItemId = AppSettings.GetGlobalRepeatingSequenceId();
+
             if (itemIdInteger!=null)
             {
                 m_itemTable.Remove((Int32)itemIdInteger);
@@ -200,7 +200,7 @@ namespace ElreTro
 
             RepeatingSequenceItem item = new RepeatingSequenceItem(this, nItemId, "delete");
             item.setReferenceId(sDeletionId);
-            m_itemTable.Add(nItemId, item);
+            m_itemTable[nItemId] = item;
         }
         
         public void reset()
@@ -221,15 +221,15 @@ namespace ElreTro
         }
         
         /// <summary>
-        /// Saves with item id 0, so a second add from the dialog throws a duplicate-key exception
-        /// while an item 0 is still held.
+        /// Saves under a new global repeating sequence id, so each entry added from the dialog is
+        /// kept under its own id.
         /// </summary>
         public String saveFromDialog()
         {
             String sError = validate();
             if (StringUtils.isEmpty(sError))
             {
-                doSave(m_sEditMode, 0);
+                doSave(m_sEditMode, AppSettings.GetGlobalRepeatingSequenceId());
             }
             return sError;
         }    
@@ -297,8 +297,8 @@ namespace ElreTro
         }
 
         /// <summary>
-        /// Only "add" creates and stores an item; "edit" always throws. An id that is already in
-        /// the table makes Add throw.
+        /// Only "add" creates and stores an item, and "delete" a delete marker; "edit" always
+        /// throws. An id that is already in the table makes Add throw.
         /// </summary>
         public RepeatingSequenceItem saveItem(long ItemId)
         {
@@ -312,6 +312,12 @@ namespace ElreTro
             {
                 throw new Exception("Can't edit items at this time");
             }
+            else if (m_sEditMode.Equals("delete"))
+            {
+                deleteItem(m_sReferenceId, (int)ItemId);
+                item = (RepeatingSequenceItem)m_itemTable[ItemId];
+            }
+
             item.gatherValues();
             return item;
         }

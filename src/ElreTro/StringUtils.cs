@@ -49,9 +49,10 @@ namespace ElreTro {
             for (int i = 0; i < inString.Length; i++)
             {
                 ch = inString[i];
-                // Keeps tab, newline, carriage return and characters from 0x20 up to 0xFC; every
-                // other character, including all beyond 0xFC, is dropped.
-                if ((ch >= 0x0020 && ch < 0xFD) || ch == '\t' || ch == '\n' || ch == '\r')
+                // Keeps tab, newline, carriage return and characters from 0x20 up to 0xFFFD
+                // (surrogate pairs included); every other character is dropped.
+                if ((ch >= 0x0020 && ch <= 0xFFFD) || ch == '\t' || ch == '\n' || ch == '\r')
+
                     outString.Append(ch);
             }
 

@@ -13,7 +13,7 @@ using System.Collections.Generic;
         public enum ValidationTypes {ALL, ANY};
         /// <summary>
         /// Maps each comparator to its wording in the failure message; Validate looks the
-        /// comparator up here, so a comparator not in the table throws when a check fails.
+        /// comparator up here, and a comparator not in the table gives a plain message.
         /// </summary>
         public static readonly Dictionary<string, string> validationComparatorsTable;
 
@@ -123,14 +123,18 @@ using System.Collections.Generic;
             }
 
             String sValidationMessage = "";
-            String sMappedComparator = validationComparatorsTable[sComparator];
+            String sMappedComparator = null;
+            // With no known comparator or no values, there is nothing to compare with to name.
+            if (sComparator == null || !validationComparatorsTable.TryGetValue(sComparator, out sMappedComparator)
+                    || saValues == null || saValues.Count == 0) {
+                return "Value is not valid.";
+            }
             sValidationMessage += "Value ";
             sValidationMessage += sMappedComparator;
             sValidationMessage += " ";
 
-            // An empty field with no values or no comparator reaches this point and throws on the
-            // lookup or on the count.
             if (saValues.Count == 1) {
+
                 sValidationMessage += saValues[0];
             } else {
                 // Example: "<" with 3 and 9 gives "Value must be less than one of the following:"

@@ -19,6 +19,7 @@ namespace ElreTro.Tests
             Assert.Same(kept, AppSettings.m_FormStack.Get());
             Assert.Equal("Store Visit", kept.getTitle());
             Assert.Equal("pat@example.com", kept.getLastTSFieldValue(kept.getField(0)));
+            Assert.Equal("standard", kept.getLayoutType());
 
             ElreTroForm discarded = Forms.Load(100, true);
             Assert.True(string.IsNullOrEmpty(discarded.getLastTSFieldValue(discarded.getField(0))));
@@ -72,7 +73,57 @@ namespace ElreTro.Tests
             Assert.Equal(new[] { "South 1" }, depot.populateList().Select(e => e.Split('|')[0]));
             depot.selectNextChoiceSet();
             Assert.Equal(2, depot.populateList().Count);
+
+            depot.setValue("N1", true);
+            Assert.Equal("North 1", depot.getSubmissionDisplay());
+            depot.setValue("N9", true);
+            Assert.Equal(-1, depot.getCurrentIndexValue());
+            Assert.Equal("", depot.getSubmissionDisplay());
         }
+
+        [Fact]
+        public void EachSavedRepeatingSequenceEntryIsKeptAndADeleteIsRecorded()
+        {
+            Forms.Store("<Form id=\"700\" command=\"add\" title=\"Contacts\">" +
+                "<Group id=\"1\" templateId=\"700\" title=\"Contacts\"><Field id=\"1\" templateId=\"700\" type=\"List\" prompt=\"Contact\">" +
+                "<RepeatingSequence returnGroup=\"700_1\" groupList=\"700_2\"/></Field></Group>" +
+                "<Group id=\"2\" templateId=\"700\" title=\"New contact\"><Field id=\"2\" templateId=\"700\" type=\"BarCode\" prompt=\"Badge\"/></Group></Form>");
+            ElreTroForm form = Forms.Load(700, true);
+            RepeatingSequence sequence = form.getField(0).getRepeatingSequence();
+            Assert.Equal("Contacts", sequence.getReturnDisplayGroup().getGroupTitle());
+            string error;
+            foreach (string name in new[] { "Ann", "Bob" })
+            {
+                sequence.addItem();
+                ((BarCodeElreTroField)form.getField(1)).receiveBarCode(name);
+
+                Assert.True(form.executeCommand(ElreTroFormCommands.FORM_COMMAND_SAVE_REPEATING_SEQUENCE, out error));
+            }
+            Assert.Contains("<Iteration action=\"delete\" rs_itemId=\"7\"", sequence.doSave("delete", 7));
+            sequence.deleteItem("r1", null);
+            sequence.deleteItem("r2", null);
+            string xml = sequence.getInnerXml();
+            Assert.Contains("Ann", xml);
+            Assert.Contains("Bob", xml);
+            Assert.Contains("referenceId=\"r2\"", xml);
+        }
+
+        [Fact]
+        public void GlobalValuesAreEscapedInTheSubmission()
+        {
+            Forms.Store(Forms.Xml(100));
+            ElreTroForm.saveGlobalKeyValue("banner", "Smith & <Sons>");
+            try
+            {
+                OutboxItem item = Forms.Submit(Forms.Load(100, true));
+                Assert.Contains("<Value key=\"banner\">Smith &amp; &lt;Sons&gt;</Value>", item.m_sSubmissionXml);
+            }
+            finally
+            {
+                ElreTroForm.clearGlobalKeyValues();
+            }
+        }
+
 
         [Fact]
         public void OnlyAddedOrUpdatedFormsAreStored()

@@ -49,7 +49,13 @@ namespace ElreTro.Tests
             string upload = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "LocalState", "outboxitem_" + item.m_SubmissionGuid + ".xml"));
             Assert.Contains("submissionTimeOffset=", upload);
             Assert.Contains("4006381333931", upload);
+
+            // A GS1 code holds group separators, which XML can't carry; the rest is kept.
+            item = SubmitParcel(400, "\u001D01Łódź");
+            upload = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "LocalState", "outboxitem_" + item.m_SubmissionGuid + ".xml"));
+            Assert.Contains("01Łódź", upload);
         }
+
 
         [Fact]
         public void B_UploadSendsQueuedItemsAndKeepsThoseTheServerRefuses()
