@@ -83,7 +83,7 @@ namespace ElreTro
         private void DoWorkHandler(object sender, System.ComponentModel.DoWorkEventArgs e)
         {
             // Exceptions from the runnable are logged and submitted as diagnostics, not rethrown.
-            // Completion is therefore still reported with whatever end() recorded.
+            // Completion is then reported as a failure with the exception's message.
             if(m_runnable != null)
             {
                 try
@@ -93,6 +93,7 @@ namespace ElreTro
                 catch (Exception ex)
                 {
                     App.application.AppendDebugStatus(ex.ToString(), true);
+                    end(false, ex.Message);
                 }
             }
         }
@@ -113,7 +114,10 @@ namespace ElreTro
             m_runnable = runnable;
             WorkerReportsProgress = true;
             WorkerSupportsCancellation = true;
+            // Removed first, so a handler that has run before is not subscribed twice.
+            DoWork -= new System.ComponentModel.DoWorkEventHandler(DoWorkHandler);
             DoWork += new System.ComponentModel.DoWorkEventHandler(DoWorkHandler);
+
             // Starts the worker and returns at once. The completion callback fires later, after
             // DoWork finishes.
             RunWorkerAsync();

@@ -149,82 +149,88 @@ namespace ElreTro
                     return;
                 }
 
-                // Every return between here and the reset below leaves this flag true.
+                // The finally block below resets this flag however the submission ends.
                 bSubmittingDiagnostics = true;
             }
 
-            string info = GetDiagnosticText();
-
-            string xmldata = "";
-
-            // The keys "clientVersion" and "deviceManufacturer" must be present or the indexer
-            // throws.
-            Dictionary<string, string> submissionDictionary = App.application.GetSubmissionParameters();
-
-            xmldata += "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
-            xmldata += "\r\n<ElreTroClientMessage clientVersion=\"" + submissionDictionary["clientVersion"] +
-                                           "\" deviceManufacturer=\"" + submissionDictionary["deviceManufacturer"] + "\">";
-            xmldata += "\r\n\t<DataSubmission ";
-            // The attribute name comes from settings, so it must hold a valid XML attribute name
-            // for the message to parse.
-            xmldata += AppSettings.GetValue(AppSettings.SERVER_APP_ID_KEY) + "=\"10\"";
-
-            // Appends further attributes to the open DataSubmission tag by ref, so it must run
-            // before the tag is closed below.
-            App.application.GetXMLSubmissionParameters(ref xmldata);
-            // Start and end times are both taken now, so they differ only by the time between the
-            // two calls.
-            xmldata += " startTime=\"" + string.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", System.DateTime.Now) + "\"";
-            xmldata += " endTime=\"" + string.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", System.DateTime.Now) + "\"";
-
-            // Add in any other attributes supplied by the implementing application
-            string xmldatax = App.application.getAdditionalSubmissionData(null);
-            if (!String.IsNullOrEmpty(xmldatax))
+            try
             {
-                xmldata = xmldata + " " + xmldatax;
+                string info = GetDiagnosticText();
+
+                string xmldata = "";
+
+                // The keys "clientVersion" and "deviceManufacturer" must be present or the indexer
+                // throws.
+                Dictionary<string, string> submissionDictionary = App.application.GetSubmissionParameters();
+
+                xmldata += "<?xml version=\"1.0\" encoding=\"UTF-8\"?>";
+                xmldata += "\r\n<ElreTroClientMessage clientVersion=\"" + submissionDictionary["clientVersion"] +
+                                               "\" deviceManufacturer=\"" + submissionDictionary["deviceManufacturer"] + "\">";
+                xmldata += "\r\n\t<DataSubmission ";
+                // The attribute name comes from settings, so it must hold a valid XML attribute name
+                // for the message to parse.
+                xmldata += AppSettings.GetValue(AppSettings.SERVER_APP_ID_KEY) + "=\"10\"";
+
+                // Appends further attributes to the open DataSubmission tag by ref, so it must run
+                // before the tag is closed below.
+                App.application.GetXMLSubmissionParameters(ref xmldata);
+                // Start and end times are both taken now, so they differ only by the time between the
+                // two calls.
+                xmldata += " startTime=\"" + string.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", System.DateTime.Now) + "\"";
+                xmldata += " endTime=\"" + string.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", System.DateTime.Now) + "\"";
+
+                // Add in any other attributes supplied by the implementing application
+                string xmldatax = App.application.getAdditionalSubmissionData(null);
+                if (!String.IsNullOrEmpty(xmldatax))
+                {
+                    xmldata = xmldata + " " + xmldatax;
+                }
+
+                if (bManualSubmit)
+                {
+                    // Only set this attribute to true if a manual diagnostic report is generated
+                    xmldata += " manualDiagnostic=\"true\"";
+                }
+
+                // Closes the DataSubmission start tag; every attribute must be appended before this
+                // line.
+                xmldata += ">\r\n";
+
+                xmldata += "<Field templateId=\"10\" id=\"1\">";
+                xmldata += "<Value>";
+                // The report text is passed through formatXmlString before going into the Value
+                // element.
+                xmldata += XMLUtils.formatXmlString(info);
+                xmldata += "</Value>";
+                xmldata += "</Field>";
+
+                xmldata += "\r\n\t</DataSubmission>";
+                xmldata += "\r\n</ElreTroClientMessage>";
+
+                var newOutboxItem = new OutboxItem(xmldata, "Diagnostics", null, DateTime.Now, DateTime.Now, AppSettings.IDSetting);
+                newOutboxItem.setDiagnosticItem(true);
+                // The upload file is written before the item is added to the outbox store and the
+                // outbox check is triggered.
+                await LocalOutboxService.CreateOutboxUploadFile(newOutboxItem);
+
+                // Mirrors the outboxitem_{guid}.xml naming; the size returned below is discarded.
+                String filename = String.Format("outboxitem_{0}.xml", newOutboxItem.m_SubmissionGuid.ToString());
+                FileUtils.LocalFileSize(filename);
+
+                // Save the details in the outbox - in-memory, the files have been saved to the local file storage
+                OutboxStore oStore = new OutboxStore();
+                oStore.addItem(newOutboxItem);   // Add the item to the local storage
+                LocalOutboxService.Instance.CheckOutboxNow();
+                App.application.AppendDebugStatus("Diagnostic upload was requested.");
             }
-
-            if (bManualSubmit)
+            finally
             {
-                // Only set this attribute to true if a manual diagnostic report is generated
-                xmldata += " manualDiagnostic=\"true\"";
-            }
-
-            // Closes the DataSubmission start tag; every attribute must be appended before this
-            // line.
-            xmldata += ">\r\n";
-
-            xmldata += "<Field templateId=\"10\" id=\"1\">";
-            xmldata += "<Value>";
-            // The report text is passed through formatXmlString before going into the Value
-            // element.
-            xmldata += XMLUtils.formatXmlString(info);
-            xmldata += "</Value>";
-            xmldata += "</Field>";
-
-            xmldata += "\r\n\t</DataSubmission>";
-            xmldata += "\r\n</ElreTroClientMessage>";
-
-            var newOutboxItem = new OutboxItem(xmldata, "Diagnostics", null, DateTime.Now, DateTime.Now, AppSettings.IDSetting);
-            newOutboxItem.setDiagnosticItem(true);
-            // The upload file is written before the item is added to the outbox store and the
-            // outbox check is triggered.
-            await LocalOutboxService.CreateOutboxUploadFile(newOutboxItem);
-
-            // Mirrors the outboxitem_{guid}.xml naming; the size returned below is discarded.
-            String filename = String.Format("outboxitem_{0}.xml", newOutboxItem.m_SubmissionGuid.ToString());
-            FileUtils.LocalFileSize(filename);
-
-            // Save the details in the outbox - in-memory, the files have been saved to the local file storage
-            OutboxStore oStore = new OutboxStore();
-            oStore.addItem(newOutboxItem);   // Add the item to the local storage
-            LocalOutboxService.Instance.CheckOutboxNow();
-            App.application.AppendDebugStatus("Diagnostic upload was requested.");
-
-            // Reset to a state that will allow another diagnostic upload to occur.
-            lock (LockObject)
-            {
-                bSubmittingDiagnostics = false;
+                // Reset to a state that will allow another diagnostic upload to occur, also after
+                // a failure.
+                lock (LockObject)
+                {
+                    bSubmittingDiagnostics = false;
+                }
             }
         }
     }

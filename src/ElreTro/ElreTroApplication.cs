@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using Windows.UI.Xaml.Media.Imaging;
 using System.IO;
 using System.Reflection;
@@ -163,7 +164,7 @@ namespace ElreTro
                 {
                     // The offset is sent in milliseconds, so the server can tell how old the
                     // position was at submission time.
-                    sAdditional = "gpsTimestamp=\"" + DateUtils.getFullDateTimeString(fix.fix_time) + "\" gpsTimeOffset=\"" + lTimepassed + "\" latitude=\"" + fix.Latitude + "\" longitude=\"" + fix.Longitude + "\"";
+                    sAdditional = "gpsTimestamp=\"" + DateUtils.getFullDateTimeString(fix.fix_time) + "\" gpsTimeOffset=\"" + lTimepassed + "\" latitude=\"" + fix.Latitude.ToString(CultureInfo.InvariantCulture) + "\" longitude=\"" + fix.Longitude.ToString(CultureInfo.InvariantCulture) + "\"";
                 }
             }
             return sAdditional;
@@ -225,7 +226,8 @@ namespace ElreTro
             //Submit the password 
             parameters.Add("password", "");
 
-            parameters.Add("isTablet", "false");
+            parameters.Add("isTablet", m_isTablet ? "true" : "false");
+
 
             return parameters;
         }

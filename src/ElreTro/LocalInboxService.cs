@@ -485,9 +485,12 @@ namespace ElreTro
                 {
                     RequestCompletedEvent.Set();
                 }, request );
-                // Waits with no timeout: if the server never answers, the worker thread stays here
-                // and no later refresh starts.
-                RequestCompletedEvent.WaitOne();
+                // Waits at most the request's own timeout; a server that never answers has the
+                // request aborted, and EndGetResponse then throws a WebException.
+                if (!RequestCompletedEvent.WaitOne(request.Timeout))
+                {
+                    request.Abort();
+                }
                 RequestCompletedEvent = null;
                 var response = request.EndGetResponse( (IAsyncResult)async );
 
@@ -511,13 +514,13 @@ namespace ElreTro
                             while (true)
                             {
                                 Task<int> ReadTask = stream.ReadAsync(buffer, 0, buffer.Length);
-                                // A read that takes longer than 30 seconds ends the loop as if the
-                                // file were complete; the item is then marked not pending and not
-                                // in error, so a partial file can remain on disk.
+                                // A read that takes longer than 30 seconds fails the download;
+                                // the item is then marked in error, to be fetched again later.
                                 if (ReadTask.Wait(30 * 1000) == false)
                                 {
-                                    break;
+                                    throw new TimeoutException("No data for 30 seconds from " + sUrl);
                                 }
+
 
                                 // A manual refresh request cancels the download in progress; the
                                 // item is marked pending again so the next pass fetches it from
@@ -1011,8 +1014,8 @@ namespace ElreTro
 
             int AutoRefreshTimeout = 15 * 60;
 
-            // Wait for any triggered event.
-            while (true)
+            // Wait for any triggered event, until Cancel asks the worker to stop.
+            while (!CancellationPending)
             {
                 try
                 {
@@ -1043,13 +1046,17 @@ namespace ElreTro
                     // Now that we have updated the manifest of the files we need, see what is left to download
                     long FileToDownload = CountResourcesToDownload();
 
-                    // If files are left to download and we are connected go straight back to processing,
-                    // otherwise wait until a manual refresh or the auto refresh timeout.
-                    if (FileToDownload == 0 || !ServerUtils.IsConnectedToNetwork())
+                    // If files are left to download, we are connected and the refresh had no error
+                    // (an error such as a failed connection or a missing ID skips the downloads), go
+                    // straight back to processing, otherwise wait until a manual refresh or the auto
+                    // refresh timeout.
+                    if (FileToDownload == 0 || !ServerUtils.IsConnectedToNetwork() ||
+                        !String.IsNullOrEmpty(AppSettings.GetValue(AppSettings.LAST_REFRESH_ERROR)))
+
                     {
                         // A manual refresh raises ManualRefresh and sets CheckNowEvent, which ends
                         // this wait within at most one 2-second tick.
-                        while (ManualRefresh == 0)
+                        while (ManualRefresh == 0 && !CancellationPending)
                         {
                             if (!ServerUtils.IsConnectedToNetwork())
                             {
@@ -1069,7 +1076,7 @@ namespace ElreTro
                 catch (Exception sysE)
                 {
                     // Any exception is logged and the loop continues after 3 seconds; the worker
-                    // never exits, so Cancel below will keep waiting while IsBusy stays true.
+                    // exits only when Cancel below has been called.
                     App.application.AppendDebugStatus(sysE.ToString(), false, false, 756);
                     ManualRefresh = 0;
                     CheckNowEvent.WaitOne(3000);
@@ -1108,8 +1115,10 @@ namespace ElreTro
             WorkerReportsProgress = true;
             WorkerSupportsCancellation = true;
 
+            DoWork -= new DoWorkEventHandler(DoWorkHandler);
             DoWork += new DoWorkEventHandler(DoWorkHandler);
             RunWorkerAsync();
+
 
         }
 

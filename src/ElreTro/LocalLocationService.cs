@@ -10,6 +10,7 @@ using System.IO;
 using System.Xml.Linq;
 using System.Linq;
 using System.Collections.Generic;
+using System.Globalization;
 using Windows.ApplicationModel.Core;
 using Windows.System.Threading;
 
@@ -97,8 +98,7 @@ namespace ElreTro
             CancelAsync();
 
             // Blocks the caller, polling every millisecond, until the worker stops; DoWorkHandler
-            // never checks for cancellation, so this returns only once the worker has ended some
-            // other way.
+            // checks for cancellation at each capture pass.
             while (IsBusy)
             {
                 CancelAsync();
@@ -108,12 +108,15 @@ namespace ElreTro
 
         public void begin()
         {
-            // Handlers are attached on each start, so calling begin again after the worker
-            // finishes subscribes them a second time.
+            // Handlers are attached on each start, and removed first, so calling begin again
+            // after the worker finishes does not subscribe them a second time.
             if (!IsBusy)
             {
                 WorkerReportsProgress = true;
                 WorkerSupportsCancellation = true;
+                DoWork -= new DoWorkEventHandler(DoWorkHandler);
+                ProgressChanged -= new ProgressChangedEventHandler(OnProgressChangedEvent);
+                RunWorkerCompleted -= new RunWorkerCompletedEventHandler(OnRunWorkerCompletedEvent);
                 DoWork += new DoWorkEventHandler(DoWorkHandler);
                 ProgressChanged += new ProgressChangedEventHandler(OnProgressChangedEvent);
                 RunWorkerCompleted += new RunWorkerCompletedEventHandler(OnRunWorkerCompletedEvent);
@@ -184,13 +187,13 @@ namespace ElreTro
             Geocoordinate coord = e.Position.Coordinate;
             GpsFixData fixData = new GpsFixData()
             {
-                latitude = coord.Point.Position.Latitude.ToString(),
-                longitude = coord.Point.Position.Longitude.ToString(),
+                latitude = coord.Point.Position.Latitude.ToString(CultureInfo.InvariantCulture),
+                longitude = coord.Point.Position.Longitude.ToString(CultureInfo.InvariantCulture),
                 Latitude = coord.Point.Position.Latitude,
                 Longitude = coord.Point.Position.Longitude,
-                altitude = double.IsNaN(coord.Point.Position.Altitude) ? "" : coord.Point.Position.Altitude.ToString(),
-                course = double.IsNaN(coord.Point.Position.Altitude) ? "" : coord.Heading.ToString(),
-                speed = double.IsNaN(coord.Point.Position.Altitude) ? "" : coord.Speed.ToString(),
+                altitude = double.IsNaN(coord.Point.Position.Altitude) ? "" : coord.Point.Position.Altitude.ToString(CultureInfo.InvariantCulture),
+                course = double.IsNaN(coord.Point.Position.Altitude) ? "" : Convert.ToString(coord.Heading, CultureInfo.InvariantCulture),
+                speed = double.IsNaN(coord.Point.Position.Altitude) ? "" : Convert.ToString(coord.Speed, CultureInfo.InvariantCulture),
                 fix_time = e.Position.Coordinate.Timestamp.LocalDateTime
             };
             m_lastFix = fixData;
@@ -240,7 +243,7 @@ namespace ElreTro
 
                 object stateObject = this;
 
-                for (; ; )
+                while (!CancellationPending)
                 {
                     TimerElapsedHandler handler = t => { LocalLocationService.TrySubmitCallback(stateObject); };
                     // The submit timer fires every 5 seconds whatever the submission interval
@@ -249,12 +252,11 @@ namespace ElreTro
 
                     int iSubmissionInterval = m_iSubmissionIntervalMS;
 
-                    for (; ; )
+                    while (!CancellationPending)
                     {
                         UpdateFromSettings();
                         // A changed submission interval breaks out so the outer loop starts a
-                        // fresh timer, though the earlier periodic timer is not cancelled and
-                        // keeps firing every 5 seconds.
+                        // fresh timer, once the earlier periodic timer has been cancelled below.
                         if (m_iSubmissionIntervalMS != iSubmissionInterval)
                         {
                             break;
@@ -267,6 +269,7 @@ namespace ElreTro
                         // spin without pausing.
                         new ManualResetEvent(false).WaitOne((getLastFix() == null) ? 1000 : m_UseCaptureIntervalMS);
                     }
+                    timer.Cancel();
                 }
             }
             catch (Exception ex)
@@ -322,7 +325,7 @@ namespace ElreTro
             if ((FixData.reported_info != null) && (FixData.reported_info.Length > 0))
             {
                 sLine += "\" reportedInfo=\"";
-                sLine += FixData.reported_info;
+                sLine += XMLUtils.formatXmlString(FixData.reported_info);
             }
             sLine += "\" />\r\n";
             return (sLine);
@@ -393,7 +396,7 @@ namespace ElreTro
                         sURL += " ";
                         sURL += e.Key;
                         sURL += "=\"";
-                        sURL += e.Value;
+                        sURL += XMLUtils.formatXmlString(e.Value);
                         sURL += "\"";
                     }
                     sURL += ">\r\n";
@@ -410,7 +413,8 @@ namespace ElreTro
                             sURL += "\t\t\t\t<m:ApplicationConfigValue key=\"";
                             sURL += AppSettings.ALL_KEYS[iKeyIndex];
                             sURL += "\" value=\"";
-                            sURL += sValue;
+                            sURL += XMLUtils.formatXmlString(sValue);
+
                             sURL += "\" />\r\n";
                         }
                     }

@@ -861,10 +861,11 @@ namespace ElreTro
                 UInt32 fileLength = await reader.LoadAsync((UInt32)upload.Progress.TotalBytesToReceive);
                 String ResponseText = reader.ReadString(fileLength);
                 String ResponseLogEntry = "";
+                // A response that doesn't confirm the submission throws, like an error element,
+                // so the item stays in the outbox for another attempt.
                 if (String.IsNullOrEmpty(ResponseText))
                 {
-                    ResponseLogEntry += "Processing outbox item " + Item.m_SubmissionGuid
-                    + "\nZero-length response from server.\n";
+                    throw new Exception("Zero-length response from server.");
                 }
                 else
                 {
@@ -890,8 +891,9 @@ namespace ElreTro
                     XElement ProcessingResult = ResponseDocument.Descendants().Where(Descendant => Descendant.Name == "ProcessingResult").FirstOrDefault();
                     if (ProcessingResult == null)
                     {
-                        ResponseLogEntry += "Invalid server response. No processing result.\n";
+                        throw new Exception("Invalid server response. No processing result.");
                     }
+
                     else
                     {
                         XElement Message = ProcessingResult.Elements().Where(Descendant => Descendant.Name == "Message").FirstOrDefault();
@@ -1218,14 +1220,14 @@ namespace ElreTro
                 try
                 {
                     ConvertedPhotoInfo converted = await ConvertPhoto(photoNode);
-                    if (converted != null && converted.FileName != null)
-                    {
-                        convertedPhotoInfos.Add(converted);
-                    }
+                    // A photo that can't be sent keeps its place as null, so the later files
+                    // still go into their own Photo nodes.
+                    convertedPhotoInfos.Add((converted != null && converted.FileName != null) ? converted : null);
                 }
                 catch (Exception Ex)
                 {
                     App.application.AppendDebugStatus(Ex.Message);
+                    convertedPhotoInfos.Add(null);
                 }
             }
 
@@ -1239,8 +1241,8 @@ namespace ElreTro
             else
             {
                 // Converted photos are paired with end tags strictly by position, so the first
-                // converted photo goes before the first end tag. A photo that failed to convert is
-                // left out of the list, which shifts every later file onto an earlier Photo node.
+                // converted photo goes before the first end tag. A photo that failed to convert
+                // holds its place in the list as null and gets no file.
                 int photoNodeStart = 0;
                 // The text is split at each Photo end tag, and the converted photo file is
                 // inserted before it, to avoid XML parsing issues with content in Photo node elements
@@ -1258,8 +1260,14 @@ namespace ElreTro
                         break;
                     }
                     BackGroundUploadFile.addString(sUpdated.Substring(photoNodeStart, photoNodeEnd - photoNodeStart));
+                    if (convertedPhotoInfo == null)
+                    {
+                        photoNodeStart = photoNodeEnd;
+                        continue;
+                    }
 
                     try
+
                     {
                         BackGroundUploadFile.addFile(convertedPhotoInfo.FileName, convertedPhotoInfo.FileLength);
                     }
@@ -1309,8 +1317,9 @@ namespace ElreTro
             }
             WorkerReportsProgress = true;
             WorkerSupportsCancellation = true;
-            // The handler is added on every call that finds the worker idle. Each later
-            // RunWorkerAsync then invokes every added copy.
+            // The handler is removed before it is added, so a worker started again after it
+            // ended runs one copy.
+            DoWork -= new DoWorkEventHandler(DoWorkHandler);
             DoWork += new DoWorkEventHandler(DoWorkHandler);
             RunWorkerAsync();
         }
@@ -1341,17 +1350,17 @@ namespace ElreTro
         {
             try
             {
-                // This loop never exits except by exception, and it ignores CancellationPending,
-                // so Cancel keeps spinning while the loop runs.
-                while (true)
+                // This loop exits by exception, or once Cancel has raised CancellationPending.
+                while (!CancellationPending)
                 {
                     // The event is reset at the start of each pass, so a CheckOutboxNow call made
                     // during processing cuts short the next 30-second wait.
                     CheckNowEvent.Reset();
                     /* wait until there is a network connection */
-                    while (!ServerUtils.IsConnectedToNetwork())
+                    while (!ServerUtils.IsConnectedToNetwork() && !CancellationPending)
                     {
                     }
+
                     /* time when we start an upload */
                     LastCheckStart = DateTime.Now;
 
@@ -1367,7 +1376,8 @@ namespace ElreTro
                     {
                         // The wait is 30 one-second slices, so network loss is noticed within
                         // about a second.
-                        if (CheckNowEvent.WaitOne(1000) || !ServerUtils.IsConnectedToNetwork())
+                        if (CheckNowEvent.WaitOne(1000) || !ServerUtils.IsConnectedToNetwork() || CancellationPending)
+
                         {
                             break;
                         }

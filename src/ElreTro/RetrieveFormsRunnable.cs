@@ -528,127 +528,140 @@ namespace ElreTro
             }
 
 
-            //
-            //  START newforms
-            //
-            if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.APPLICATIONS_KEY))
+            // The flag is reset however this ends, so a failure here does not refuse every
+            // later refresh as already running.
+            try
             {
-                FormStore FormsStore = new FormStore();
-
-                object formListObj = serverDataMap[ServerUtils.APPLICATIONS_KEY];
-                if (!(formListObj is List<string>))
+                //
+                //  START newforms
+                //
+                if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.APPLICATIONS_KEY))
                 {
-                    throw new Exception("serverDataMap object not of the expected type.");
-                }
-                List<string> formsXMLList = (List<string>)formListObj;
-                if (formsXMLList == null)
-                {
-                    // No forms defined when the get forms call was executed.  This state should be allowed since a user should be able to add a resource without a group.
-                    return true;
-                }
+                    FormStore FormsStore = new FormStore();
 
-                // List additions for Note fields are cleared before the new form collection is
-                // stored.
-                UpdateFormItems(formsXMLList);
-
-                FormCollection Collection = new FormCollection(formsXMLList);
-                if (FormsStore != null)
-                {
-                    FormsStore.Update(Collection);
-                }
-            }
-
-
-
-            //
-            //  END newforms
-            //
-
-            // 
-            // Update language list if returned
-            //
-            if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.LANGUAGE_VALUES))
-            {
-                AppSettings.LanguageList = serverDataMap[ServerUtils.LANGUAGE_VALUES] as List<KeyValuePair<string,string>>;
-            }
-
-            //
-            // Update resource categories
-            //
-            ResourceCategoriesStore ResourceCategoriesStore = new ResourceCategoriesStore();
-            // The category stores are cleared even when no data was returned, so a failed fetch
-            // leaves them empty.
-            ResourceCategoriesStore.Clear();
-            if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.RESOURCE_CATEGORIES_KEY))
-            {
-                List<CategoryDefinition> CategoryDefList = (List<CategoryDefinition>)serverDataMap[ServerUtils.RESOURCE_CATEGORIES_KEY];
-                AddCategoriesToStore(-1, null, ResourceCategoriesStore, CategoryDefList);
-            }
-
-			//
-			// Update news categories. NOTE: Use the news store to list all categories (but exclude category items when displaying news).
-			// Save all the categories until the data has been validated.
-			NewsStore NewsCategoriesStore = new NewsStore();
-            NewsCategoriesStore.Clear();
-			NewsCategoriesStore.ClearCategories();
-			if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.NEWS_CATEGORIES_KEY))
-			{
-				List<CategoryDefinition> CSList = (List<CategoryDefinition>)serverDataMap[ServerUtils.NEWS_CATEGORIES_KEY];
-				if (CSList != null)
-				{
-					foreach (CategoryDefinition catDef in CSList)
-					{
-						NewsItem catItem = new NewsItem();
-						catItem.m_CategoryID = catDef.m_ID;
-						catItem.m_Title = catDef.m_Title; 
-						catItem.m_bCategory = true;
-
-						NewsCategoriesStore.addItem(catItem);
-					}
-				}
-			}
-
-			//
-			// Update news items
-			//
-			if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.NEWS_ITEMS_KEY))
-			{
-                List<NewsItem> newsItemList = (List<NewsItem>)serverDataMap[ServerUtils.NEWS_ITEMS_KEY];
-                if (newsItemList != null)
-                {
-                    // Counts first and only runs the apply pass when something changed. The count
-                    // pass also blanks the titles of unchanged items that the apply pass relies
-                    // on.
-                    int iItemsToDownload = UpdateNewsItems(newsItemList, true);
-                    if (iItemsToDownload > 0)
+                    object formListObj = serverDataMap[ServerUtils.APPLICATIONS_KEY];
+                    if (!(formListObj is List<string>))
                     {
-                        UpdateNewsItems(newsItemList, false);
+                        throw new Exception("serverDataMap object not of the expected type.");
+                    }
+                    List<string> formsXMLList = (List<string>)formListObj;
+                    if (formsXMLList == null)
+                    {
+                        // No forms defined when the get forms call was executed.  This state should be allowed since a user should be able to add a resource without a group.
+                        return true;
+                    }
+
+                    // List additions for Note fields are cleared before the new form collection is
+                    // stored.
+                    UpdateFormItems(formsXMLList);
+
+                    FormCollection Collection = new FormCollection(formsXMLList);
+                    if (FormsStore != null)
+                    {
+                        FormsStore.Update(Collection);
                     }
                 }
-			}
+
+
+
+                //
+                //  END newforms
+                //
+
+                // 
+                // Update language list if returned
+                //
+                if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.LANGUAGE_VALUES))
+                {
+                    AppSettings.LanguageList = serverDataMap[ServerUtils.LANGUAGE_VALUES] as List<KeyValuePair<string,string>>;
+                }
+
+                //
+                // Update resource categories
+                //
+                ResourceCategoriesStore ResourceCategoriesStore = new ResourceCategoriesStore();
+                // The category stores are cleared only when the server answered, so a failed
+                // fetch keeps them for offline use.
+                if (serverDataMap != null)
+                {
+                    ResourceCategoriesStore.Clear();
+                }
+                if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.RESOURCE_CATEGORIES_KEY))
+                {
+                    List<CategoryDefinition> CategoryDefList = (List<CategoryDefinition>)serverDataMap[ServerUtils.RESOURCE_CATEGORIES_KEY];
+                    AddCategoriesToStore(-1, null, ResourceCategoriesStore, CategoryDefList);
+                }
+
+				//
+				// Update news categories. NOTE: Use the news store to list all categories (but exclude category items when displaying news).
+				// Save all the categories until the data has been validated.
+				NewsStore NewsCategoriesStore = new NewsStore();
+				if (serverDataMap != null)
+				{
+					NewsCategoriesStore.Clear();
+					NewsCategoriesStore.ClearCategories();
+				}
+				if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.NEWS_CATEGORIES_KEY))
+				{
+					List<CategoryDefinition> CSList = (List<CategoryDefinition>)serverDataMap[ServerUtils.NEWS_CATEGORIES_KEY];
+					if (CSList != null)
+					{
+						foreach (CategoryDefinition catDef in CSList)
+						{
+							NewsItem catItem = new NewsItem();
+							catItem.m_CategoryID = catDef.m_ID;
+							catItem.m_Title = catDef.m_Title; 
+							catItem.m_bCategory = true;
+
+							NewsCategoriesStore.addItem(catItem);
+						}
+					}
+				}
+
+				//
+				// Update news items
+				//
+				if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.NEWS_ITEMS_KEY))
+				{
+                    List<NewsItem> newsItemList = (List<NewsItem>)serverDataMap[ServerUtils.NEWS_ITEMS_KEY];
+                    if (newsItemList != null)
+                    {
+                        // Counts first and only runs the apply pass when something changed. The count
+                        // pass also blanks the titles of unchanged items that the apply pass relies
+                        // on.
+                        int iItemsToDownload = UpdateNewsItems(newsItemList, true);
+                        if (iItemsToDownload > 0)
+                        {
+                            UpdateNewsItems(newsItemList, false);
+                        }
+                    }
+				}
 
 
 
 
-        //
-        // Update resource files
-        //
-        if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.DOWNLOAD_FILES_KEY))
-        {
-            List<DownloadFileDefinition> downloadList = (List<DownloadFileDefinition>)serverDataMap[ServerUtils.DOWNLOAD_FILES_KEY];
-            if (downloadList != null)
-            {
-                // Check files only first
-                UpdateFormsFiles(downloadList, true);
-                // Restart any background download, and overwrite in cache if required
-                UpdateFormsFiles(downloadList, false);
+                //
+                // Update resource files
+                //
+                if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.DOWNLOAD_FILES_KEY))
+                {
+                    List<DownloadFileDefinition> downloadList = (List<DownloadFileDefinition>)serverDataMap[ServerUtils.DOWNLOAD_FILES_KEY];
+                    if (downloadList != null)
+                    {
+                        // Check files only first
+                        UpdateFormsFiles(downloadList, true);
+                        // Restart any background download, and overwrite in cache if required
+                        UpdateFormsFiles(downloadList, false);
+                    }
+                }
             }
-        }
-
-        lock (LockObject)
-        {
-            bRunning = false;
-        }
+            finally
+            {
+                lock (LockObject)
+                {
+                    bRunning = false;
+                }
+            }
 
         return serverDataMap != null;
     }
@@ -658,10 +671,13 @@ namespace ElreTro
             DateTime startTime = DateTime.Now;
 
             string sErrorMsg;
-            if (!RetrieveFormsNow(out sErrorMsg))
+            // A failed fetch with a message goes on to report it below.
+            if (!RetrieveFormsNow(out sErrorMsg) && string.IsNullOrEmpty(sErrorMsg))
             {
+                m_Handler.end(false, sErrorMsg);
                 return;
             }
+
 
             // Set busy spinner for at least 4 seconds
             TimeSpan runTime = (DateTime.Now - startTime);

@@ -189,8 +189,13 @@ namespace ElreTro
                             while (remaining > 0)
                             {
                                 int read = stream.Read(buffer, 0, (int)Math.Min(262144L, remaining));
-                                os.Write(buffer, 0, (int)Math.Min(262144L, remaining));
+                                if (read <= 0)
+                                {
+                                    throw new IOException("Unexpected end of " + ((SendObjectFile)item).Filename);
+                                }
+                                os.Write(buffer, 0, read);
                                 remaining -= read;
+
                             }
                         }
                     }
@@ -236,6 +241,11 @@ namespace ElreTro
                                     while (remaining > 0)
                                     {
                                         int read = stream.Read(data, 0, (int)Math.Min(262144L, remaining));
+                                        if (read <= 0)
+                                        {
+                                            throw new IOException("Unexpected end of " + ((SendObjectFile)item).Filename);
+                                        }
+
                                         // Only the bytes actually read are wrapped, so a short
                                         // read does not send stale buffer contents.
                                         IBuffer buffer = data.AsBuffer(0, read);

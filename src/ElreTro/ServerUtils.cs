@@ -332,14 +332,19 @@ namespace ElreTro
             // Some servers uses a different tag depending on the data. I am catching both instances Right Here
             // and adding them to the same Applications array.
             //
-            IEnumerable<XElement> applicationNodes = ApplicationsNode.Elements("Application").Union(ApplicationsNode.Elements("Form"));
-            foreach (XElement application_node in applicationNodes)
+            // A response without either element leaves the stored forms as they are.
+            if (ApplicationsNode != null)
             {
-                // Each application is stored as a standalone XML string with its own declaration,
-                // so it can later be parsed on its own.
-                Applications.Add("<?xml version=\"1.0\"?>\n" + application_node.ToString());
+                IEnumerable<XElement> applicationNodes = ApplicationsNode.Elements("Application").Union(ApplicationsNode.Elements("Form"));
+                foreach (XElement application_node in applicationNodes)
+                {
+                    // Each application is stored as a standalone XML string with its own declaration,
+                    // so it can later be parsed on its own.
+                    Applications.Add("<?xml version=\"1.0\"?>\n" + application_node.ToString());
+                }
+                serverDataMap.Add(APPLICATIONS_KEY, Applications);
             }
-            serverDataMap.Add(APPLICATIONS_KEY, Applications);
+
 
             XElement LanguagesNode = (from Descendant in doc.Descendants()
                                       where Descendant.Name == "Languages"
@@ -412,7 +417,8 @@ namespace ElreTro
                         string sUrl = url_def_node.Value;
                         // A missing title attribute gives null here, and both the title and the
                         // URL must be non-empty for the entry to be kept.
-                        if (sTitle.Length > 0 && sUrl.Length > 0)
+                        if (!string.IsNullOrEmpty(sTitle) && sUrl.Length > 0)
+
                         {
                             UrlDefinition newDefinition = new UrlDefinition(sTitle, sUrl);
                             UrlDefinitions.Add(newDefinition);
@@ -604,10 +610,16 @@ namespace ElreTro
                     {
                         RequestCompletedEvent.Set();
                     }, request);
-                RequestCompletedEvent.WaitOne();
+                // A server that never answers has the request aborted after its timeout, and
+                // EndGetResponse then throws a WebException.
+                if (!RequestCompletedEvent.WaitOne(request.Timeout))
+                {
+                    request.Abort();
+                }
                 RequestCompletedEvent = null;
 
                 if (handler != null)
+
                 {
                     handler.updateStatus("Retrieving Data");
                 }
@@ -634,8 +646,8 @@ namespace ElreTro
                             throw new Exception("Zero-length response from server");
                         }
                         // parseServerData throws for a server errorMessage element. That exception
-                        // is a plain Exception, so it is caught below and logged as OtherError,
-                        // not rethrown.
+                        // is a plain Exception, so it is caught below, logged as OtherError and
+                        // passed on.
                         parseServerData(sFullData, ServerDataMap);
                     }
                 }
@@ -651,8 +663,7 @@ namespace ElreTro
             {
                 // A parse error is logged only when the previous failure was of a different kind,
                 // so repeated refreshes that fail the same way add one entry rather than one per
-                // attempt. LastRetrieveError is never set back to Success in this class, so after
-                // one XML error every later XML error stays silent.
+                // attempt. A successful fetch sets LastRetrieveError back to Success.
                 if (ServerUtils.LastRetrieveError != ServerUtils.RetrieveError.XmlError)
                 {
                     App.application.AppendDebugStatus("XML Parsing Error. " + ex.Message + "\n" + RetData);
@@ -668,11 +679,12 @@ namespace ElreTro
                     App.application.AppendDebugStatus(ex.ToString(), false);
                     ServerUtils.LastRetrieveError = ServerUtils.RetrieveError.OtherError;
                 }
-                // A general failure still returns the map, holding whatever parseServerData added
-                // before it threw. Callers can get a partial map here, null for an XML error or no
-                // network, and a WebException is passed on to them.
-                return ServerDataMap;
+                // A general failure, a server errorMessage included, is passed on to the caller
+                // like a WebException, rather than a partial map that reads as success. Callers
+                // get null for an XML error or no network.
+                throw;
             }
+            ServerUtils.LastRetrieveError = ServerUtils.RetrieveError.Success;
             return ServerDataMap;
         }
 

@@ -43,22 +43,29 @@ namespace ElreTro.Tests
             Assert.StartsWith("Shelf guide", File.ReadAllText(file));
         }
 
-        [Fact]
-        public void RefreshFromAnUnreachableServerRecordsTheErrorAndKeepsTheForms()
+        [Theory]
+        [InlineData("serverUrl", "http://127.0.0.1:{0}/clientInterface")]
+        [InlineData("serverCommand", "getNothing")]
+        public void ARefreshThatFailsRecordsTheErrorAndKeepsTheStores(string key, string value)
         {
             Forms.Store(Forms.Xml(100));
-            string url = AppSettings.GetServerUrl();
-            AppSettings.SetValue(AppSettings.SERVER_URL_KEY, "http://127.0.0.1:" + ElreTroServer.Server.FreePort() + "/clientInterface");
+            if (new ResourceCategoriesStore().Count() == 0)
+                new ResourceCategoriesStore().addItem(new ResourceCategoryItem("Guides", "", 1, null, null, -1));
+            int categories = new ResourceCategoriesStore().Count();
+            string setting = AppSettings.GetValue(key);
+            AppSettings.SetValue(key, string.Format(value, ElreTroServer.Server.FreePort()));
             try
             {
                 Refresh();
             }
             finally
             {
-                AppSettings.SetValue(AppSettings.SERVER_URL_KEY, url);
+                AppSettings.SetValue(key, setting);
             }
             Assert.Equal("Unable to connect to the server.", AppSettings.GetValue(AppSettings.LAST_REFRESH_ERROR));
             Assert.NotNull(new FormStore().GetIndex(100));
+            Assert.Equal(categories, new ResourceCategoriesStore().Count());
         }
+
     }
 }

@@ -1,7 +1,9 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Xml.Linq;
 using ElreTro;
 using Windows.Devices.Geolocation;
 using Xunit;
@@ -39,21 +41,38 @@ namespace ElreTro.Tests
         [Fact]
         public void BreadCrumbsReachTheServer()
         {
-            ReportPosition(48.8566, 2.3522);
-            string crumbs = null;
-            Assert.True(SpinWait.SpinUntil(() => (crumbs = Directory.GetFiles(m_Fixture.Server.ReceivedFolder, "*_gps.xml")
-                .Select(File.ReadAllText).FirstOrDefault(b => b.Contains("latitude=\"48.8566\""))) != null, 30000));
-            Assert.Contains("longitude=\"2.3522\"", crumbs);
-            Assert.Contains("deviceId=\"5551234567\"", crumbs);
+            // A device whose locale writes decimal commas, with a setting that holds an ampersand.
+            CultureInfo culture = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            AppSettings.SetValue(AppSettings.WELCOME_TEXT_KEY, "Fish & Chips");
+            try
+            {
+                ReportPosition(48.8566, 2.3522);
+                string crumbs = null;
+                Assert.True(SpinWait.SpinUntil(() => (crumbs = Directory.GetFiles(m_Fixture.Server.ReceivedFolder, "*_gps.xml")
+                    .Select(File.ReadAllText).FirstOrDefault(b => b.Contains("latitude=\"48.8566\""))) != null, 30000));
+                Assert.Contains("longitude=\"2.3522\"", crumbs);
+                Assert.Contains("deviceId=\"5551234567\"", crumbs);
+                Assert.Contains("Fish & Chips", XDocument.Parse(crumbs).Descendants().Select(e => (string)e.Attribute("value")));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = culture;
+            }
         }
+
 
         [Fact]
         public void ARecentFixGoesWithASubmission()
         {
             ReportPosition(51.5072, -0.1276);
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
             string attributes = App.application.getAdditionalSubmissionData(null);
+            CultureInfo.CurrentCulture = culture;
             Assert.Contains("latitude=\"51.5072\"", attributes);
             Assert.Contains("longitude=\"-0.1276\"", attributes);
+
         }
     }
 }

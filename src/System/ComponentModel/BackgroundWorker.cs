@@ -78,22 +78,24 @@ namespace System.ComponentModel
 
             CancellationPending = false;
             IsBusy = true;
+            DoWorkEventArgs args = new DoWorkEventArgs();
             try
             {
-                DoWorkEventArgs args = new DoWorkEventArgs();
                 args.Argument = userState;
                 await Task.Run(() => DoWork(this, args));
-                // IsBusy is cleared before the completion event is raised, so a completion handler
-                // can start a new run.
-                IsBusy = false;
-                OnRunWorkerCompleted(new RunWorkerCompletedEventArgs() { Result = args.Result });
             }
             catch (Exception ex)
             {
                 IsBusy = false;
                 // A DoWork exception is delivered through the Error property, with no Result.
                 OnRunWorkerCompleted(new RunWorkerCompletedEventArgs() { Error = ex });
+                return;
             }
+            // IsBusy is cleared before the completion event is raised, so a completion handler
+            // can start a new run.
+            IsBusy = false;
+            OnRunWorkerCompleted(new RunWorkerCompletedEventArgs() { Result = args.Result, Cancelled = args.Cancel });
+
         }
     }
 
