@@ -631,10 +631,11 @@ namespace ElreTro {
 										continue;
 									}
 
-									// Permanent choices use a 4-slot array of value, display,
-									// null, null. Entries missing either value or display are
-									// skipped.
-									multiListField.addPermanentChoice (new string[] {sValue, sDisplay, null, null});
+									// Permanent choices use the nine slots of every list item,
+									// with only value and display set. Entries missing either
+									// value or display are skipped.
+									multiListField.addPermanentChoice (new string[] {sValue, sDisplay, null, null, null, null, null, null, null});
+
 								}
 							}
 

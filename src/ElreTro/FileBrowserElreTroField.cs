@@ -79,8 +79,7 @@ namespace ElreTro
         }
 
         /// <summary>
-        /// Looks up each active filter, but the result is never added, so the returned list is
-        /// always empty.
+        /// The extensions of every active filter that has a definition.
         /// </summary>
         public List<String> getFilterList() 
         {
@@ -90,7 +89,12 @@ namespace ElreTro
                 String filter = m_filterList[i];
             
                 String[] possibleExtensions = getExtensions(filter);
+                if (possibleExtensions != null)
+                {
+                    extensions.AddRange(possibleExtensions);
+                }
             }    
+
             return extensions;
         }
 

@@ -105,16 +105,17 @@ namespace ElreTro
 
 		/// <summary>
 		/// Items are compared by display text, ignoring case, so "Apple" and "APPLE" count as
-		/// duplicates. Each entry is cast to string[], so every choice must be a string array.
+		/// duplicates. Each entry is read as an object array, whether it was built as one or as
+		/// a string array.
 		/// </summary>
 		public override void addItemToList(string sValue, string sDisplay, string sValueType, string RepeatingSequenceId, string RSSubmitXML, bool bAllowDuplicate)
 		{
 				if (!bAllowDuplicate)
 				{
 					string sUpperDisplay = sDisplay.ToUpper();
-					foreach (string[] sArr in m_choices)
+					foreach (Object[] sArr in m_choices)
 					{
-						if (sArr[1].ToUpper().Equals(sUpperDisplay))
+						if (((string)sArr[1]).ToUpper().Equals(sUpperDisplay))
 						{
 							throw new DuplicateEntryException();
 						}
@@ -128,6 +129,7 @@ namespace ElreTro
 				if (m_choices == null)
 				{
 					m_choices = new List<Object>();
+					this.CreateCheckList();
 				}
 				m_choices.Add(saChoice);
 
@@ -192,6 +194,8 @@ namespace ElreTro
 					Object[] temp = { sLA.Add_Id, sLA.Add_value, null, "", sLA.Add_Id, null, null, null, null
 									};
 					m_choices.Add(temp);
+					// Each appended choice gets its own check, so the checks stay in step.
+					m_selections.Add(false);
 					returnList.Add(sLA.Add_value);
 				}
 			}
@@ -388,8 +392,10 @@ namespace ElreTro
 				}
 					
 				if (bAddPermChoices){
-					// add the perm choives and then the choices and make it the new set.
+					// add the perm choives and then the choices and make it the new set, with a
+					// new check list to match it.
 					m_choices = new List<Object>();
+					m_selections = new List<bool>();
 
 					// Add the permanent values
 					for (int i = 0; i < m_permChoices.Count; i++) {
@@ -684,8 +690,8 @@ namespace ElreTro
 		}
 
 		/// <summary>
-		/// In whittle mode, each submitted value is recorded and its choice removed. The values are
-		/// split on '|', but getValueDisplay joins them with ';'.
+		/// In whittle mode, each submitted value is recorded and its choice removed, with its
+		/// check. The values are split on ';', as getValueDisplay joins them.
 		/// </summary>
 		public override void afterSubmission()
 		{
@@ -695,7 +701,7 @@ namespace ElreTro
 				string sSelections = this.getValueDisplay();
 				if (!string.IsNullOrEmpty(sSelections))
 				{
-					string[] saSelections = StringUtils.split(sSelections, '|');
+					string[] saSelections = StringUtils.split(sSelections, ';');
 					for (int i = 0; i < saSelections.Length; i++)
 					{
 						string sSelection = saSelections[i];
@@ -717,7 +723,9 @@ namespace ElreTro
 						if (iPos >= 0)
 						{
 							m_choices.RemoveAt(iPos);
+							m_selections.RemoveAt(iPos);
 						}
+
 					}
 					this.populateList();
 				}

@@ -234,10 +234,25 @@ namespace ElreTro
 			return sAdjusted;
 		}
 
+		/// <summary>
+		/// The shown text may carry a completion suffix, so the choice it was shown for is set.
+		/// </summary>
 		public override void setValueFromDisplay(string sValue, bool bValueFromUI)
 		{
+			if (m_choices != null && sValue != null)
+			{
+				foreach (string sChoice in m_choices)
+				{
+					if (getAdjustedChoice(sChoice).Equals(sValue))
+					{
+						sValue = sChoice;
+						break;
+					}
+				}
+			}
 			setValue(sValue, bValueFromUI);
 		}
+
 
 		/// <summary>
 		/// Sets only the selected index. When no choice matches exactly, the index stays -1.

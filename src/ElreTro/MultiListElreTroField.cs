@@ -159,9 +159,10 @@ namespace ElreTro
             }
             if (needsPopulate)
             {
-                // The list is rebuilt from scratch, but m_selections is appended to, not
-                // recreated, so it can end up longer than m_choices.
+                // The list is rebuilt from scratch, and m_selections with it, so both stay the
+                // same length.
                 m_choices = new List<object>();
+                m_selections = new List<bool>();
 
                 foreach (string sPermChoice in m_permChoices)
                 {
@@ -213,13 +214,13 @@ namespace ElreTro
 
         /// <summary>
         /// Adds sDisplay as a choice; the value, type and duplicate arguments are not used.
-        /// m_selections must be non-null, or this throws.
         /// </summary>
         public override void addItemToList(string sValue, String sDisplay, string sValueType, string RepeatingSequenceId, string RSSubmitXML, bool bAllowDuplicate)
         {
             if (m_choices == null)
             {
                 m_choices = new List<object>();
+                CreateCheckList();
             }
             m_choices.Add(sDisplay);
             m_selections.Add(false);
@@ -414,10 +415,11 @@ namespace ElreTro
 
         public override void reset()
         {
-            // The key is cleared first, so selectChoiceSet(null) returns early without touching
-            // m_choices.
+            // The key is cleared first, so the default set is selected again even when it is
+            // the current one.
             m_sCurrentSetKey = null;
-            selectChoiceSet(m_sCurrentSetKey);
+            selectChoiceSet(m_sDefaultSetKey);
+
             base.reset();
         }
 

@@ -87,6 +87,7 @@ namespace ElreTro
                 return;
             }
             receiveBarCode(barcodeActivity.Data);
+            reportSuccessfulRead(barcodeActivity.Data);
         }
 
         async void BarCodeButtonClick(object sender, RoutedEventArgs e)
@@ -99,6 +100,10 @@ namespace ElreTro
         void BarCodeClearButtonClick(object sender, RoutedEventArgs e)
         {
             setValue("", false);
+            if (TextControl != null)
+            {
+                TextControl.Text = "";
+            }
             FieldChanged();
         }
         
@@ -191,12 +196,15 @@ namespace ElreTro
 
             m_Layout.Prompt = m_sPrompt;
             m_Layout.Required = isRequired();
+            // The read code is shown here.
+            TextControl = m_Layout.CodeText;
 
             // 
             // Register the delegate causing field changes
             //
             m_Layout.FieldChanged += FieldChanged;
             m_Layout.ScanClick += BarCodeButtonClick;
+
             m_Layout.ClearClick += BarCodeClearButtonClick;
             //
             // Establish the default value in case not launched

@@ -239,9 +239,10 @@ namespace ElreTro
             if (m_Layout != null)
             {
                 m_Layout.Text = (string)m_CachedValue;
-                // Required-done follows the raw sValue. A value that matches no choice still
-                // counts as done even though the text is empty.
-                m_Layout.RequiredDone = !string.IsNullOrEmpty(sValue);
+                // Required-done follows the shown text, so a value that matches no choice does
+                // not count as done.
+                m_Layout.RequiredDone = !string.IsNullOrEmpty(sDisplay);
+
             }
             if (m_List != null && !bValueFromUI)
             {

@@ -261,10 +261,6 @@ namespace ElreTro
 
             m_Layout.Tapped += OpenListClick;
 
-            // Runs before the inline list exists, so in fill-column mode only the opener receives
-            // the default value.
-            setValueToDefault();
-
             // In fill-column mode both controls are created, but only the list is returned; the
             // opener keeps its tap handler.
             if (bFillColumn)
@@ -275,6 +271,11 @@ namespace ElreTro
                 m_List.Required = isRequired();
                 m_List.ListControl.FieldChanged += FieldChanged;
             }
+
+            // Runs once both controls exist, so in fill-column mode the inline list receives the
+            // default value too.
+            setValueToDefault();
+
 
 
             if (bFillColumn)

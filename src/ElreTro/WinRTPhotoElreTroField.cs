@@ -363,14 +363,22 @@ namespace ElreTro
 
 				            fileTask.AsTask().Wait();
 				        }
+				        catch (Exception)
+				        {
+							// A stored file that is gone is left out with its record, so the field
+							// and the control stay in step and the other photos still load.
+							fileTask = null;
+				        }
 				        finally
 				        {
-							// Runs even if the file lookup throws, so the record is still added to
-							// the field.
-							AddPhoto(recordid, sSource);
-							if (m_Layout != null && fileTask != null)
-								m_Layout.AddImageToList(fileTask.GetResults());
+							if (fileTask != null)
+							{
+								AddPhoto(recordid, sSource);
+								if (m_Layout != null)
+									m_Layout.AddImageToList(fileTask.GetResults());
+							}
 						}
+
 					}
 				}
 			}

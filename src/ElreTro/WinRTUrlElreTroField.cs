@@ -47,10 +47,17 @@ namespace ElreTro
 		private async void LaunchFile(String Filename)
 		{
             // Files are looked up by name in the app's local folder. GetFileAsync throws if the
-            // file is missing, and since this method is async void, that exception is not seen by
-            // the caller.
+            // file is missing; since this method is async void, that is caught and told here.
             StorageFolder ParentFolder = ApplicationData.Current.LocalFolder; // appFileCachePath
-            StorageFile OurFile = await ParentFolder.GetFileAsync(Filename);
+            StorageFile OurFile = null;
+            try
+            {
+                OurFile = await ParentFolder.GetFileAsync(Filename);
+            }
+            catch (System.IO.FileNotFoundException)
+            {
+                MessageBox.Show(null, "The requested item is not available. It was not downloaded from the server.");
+            }
 
             if (OurFile != null)
             {
@@ -96,8 +103,17 @@ namespace ElreTro
             else if (!string.IsNullOrEmpty(m_sUrl))
             {
                 // The launch is not awaited, so the code below runs straight away. A URL that is
-                // not well formed makes the Uri constructor throw.
-                Windows.System.Launcher.LaunchUriAsync(new Uri(m_sUrl));
+                // not absolute and well formed is not launched.
+                Uri Link;
+                if (Uri.TryCreate(m_sUrl, UriKind.Absolute, out Link))
+                {
+                    Windows.System.Launcher.LaunchUriAsync(Link);
+                }
+                else
+                {
+                    MessageBox.Show(null, "The requested item is not available. The link is not valid.");
+                }
+
             }
 
             if (m_Layout != null)

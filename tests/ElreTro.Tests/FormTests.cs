@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using ElreTro;
@@ -109,7 +110,35 @@ namespace ElreTro.Tests
         }
 
         [Fact]
+        public void AMultiListKeepsItsChecksInStepWithItsChoices()
+        {
+            Forms.Store("<Form id=\"800\" command=\"add\" title=\"Shelf\"><Group id=\"1\" templateId=\"800\" title=\"Shelf\">" +
+                "<Field id=\"1\" templateId=\"800\" type=\"Multi-List\" prompt=\"Faults\" whittleMode=\"true\">" +
+                "<ChoiceSet key=\"a\"><Choice value=\"A1\" display=\"Dent\"/><Choice value=\"A2\" display=\"Tear\"/></ChoiceSet>" +
+                "<ChoiceSet key=\"b\"><Choice value=\"B1\" display=\"Wet\"/></ChoiceSet>" +
+                "<PermanentChoices><Choice value=\"P\" display=\"None\"/></PermanentChoices></Field></Group></Form>");
+            IndexedMultiListElreTroField faults = (IndexedMultiListElreTroField)Forms.Load(800, true).getField(0);
+            faults.selectChoiceSet("a");
+            faults.setItemChecked(0, true);
+            Assert.True(faults.selectChoiceSet("b"));
+            Assert.Equal("", faults.getValueDisplay());
+            faults.addItemToList("N1", "Nick", null, "rs1", null, false);
+            Assert.Equal("DuplicateEntryException", Assert.ThrowsAny<Exception>(() => faults.addItemToList("N2", "NICK", null, "rs2", null, false)).GetType().Name);
+
+            faults = (IndexedMultiListElreTroField)Forms.Load(800, false).getField(0);
+            faults.selectChoiceSet("b");
+            Assert.Equal(new[] { "None", "Wet", "Nick" }, faults.populateList());
+            faults.setItemChecked(1, true);
+            faults.setItemChecked(2, true);
+            faults.afterSubmission();
+            Assert.DoesNotContain("Wet", faults.populateList());
+            Assert.Equal("", faults.getValueDisplay());
+
+        }
+
+        [Fact]
         public void GlobalValuesAreEscapedInTheSubmission()
+
         {
             Forms.Store(Forms.Xml(100));
             ElreTroForm.saveGlobalKeyValue("banner", "Smith & <Sons>");
