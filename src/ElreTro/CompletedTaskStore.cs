@@ -41,11 +41,13 @@ namespace ElreTro
 
 
 		// INSERTING ITEM INTO DB
-		// IF ITEM ALREADY EXISTS DOES NOT ADD.
+		// IF ITEM ALREADY EXISTS DOES NOT ADD, AND ITS KEY IS RETURNED.
 		public long? addItem(CompletedTaskItem item)
 		{
-			if (getItem(item.m_TaskId)  != null)
-				return item.m_Id;
+			CompletedTaskItem existing = getItem(item.m_TaskId);
+			if (existing  != null)
+				return existing.m_Id;
+
 			lock (GetLockObject())
 			{
 				var ctx = GetContext();

@@ -50,7 +50,10 @@ namespace ElreTro
                 foreach (var x in tablestuff)
                 {
                     GpsFixData NewGpsFix = new GpsFixData();
+                    // The row's id goes with the copy, so removeItems can delete the row once sent.
+                    NewGpsFix.fix_id = x.fix_id;
                     NewGpsFix.altitude = x.altitude;
+
                     NewGpsFix.course = x.course;
                     NewGpsFix.fix_time = x.fix_time;
                     NewGpsFix.latitude = x.latitude;

@@ -88,9 +88,10 @@ namespace ElreTro
                     // leaves the count unchanged.
                     context.Database.Insert(item);
                     context.Database.Update(item);
-                    // Looks the row up again by start time, so two items with the same start time
-                    // could match the wrong row, and a missing row throws into the catch.
-                    OutboxItem outbox = context.Table.Where(e => e.m_StartTime == item.m_StartTime).FirstOrDefault();
+                    // Looks the row up again by the id the insert gave it; a missing row throws
+                    // into the catch.
+                    OutboxItem outbox = context.Table.Where(e => e.m_ItemId == item.m_ItemId).FirstOrDefault();
+
                     if (!outbox.m_bDiagnosticItem)
                         OutboxFormCount++;
                     return item.m_ItemId;

@@ -18,12 +18,13 @@ namespace ElreTro
 
         public long? addItem(ResourceItem item)
         {
-            // Duplicate FileIDs are not inserted; the id returned is the caller's object's, which
-            // is 0 if it was never stored.
-            if (getItemByFileId(item.getFileID()) != null)
+            // Duplicate FileIDs are not inserted; the id of the row already stored is returned.
+            ResourceItem existing = getItemByFileId(item.getFileID());
+            if (existing != null)
             {
-                return item.m_ItemId;
+                return existing.m_ItemId;
             }
+
 
             lock (GetLockObject())
             {

@@ -13,7 +13,8 @@ namespace ElreTro
     public class StoreContext<T> : IDisposable where T : class, new()
     {
         // hack to work around Sqlite problem on winRT :( 
-        private static bool bTableCreated = false;
+        // The table is created once for each database file that holds T.
+        private static readonly System.Collections.Generic.HashSet<string> TablesCreated = new System.Collections.Generic.HashSet<string>();
 
         public TableQuery<T> Table;
         public SQLiteConnection Database;
@@ -26,10 +27,13 @@ namespace ElreTro
 
             Database = new SQLiteConnection(path);
 
-            // CreateTable is skipped after the first context of T, so a second database name with
-            // the same T gets no table created.
-            if (!bTableCreated) Database.CreateTable<T>();
-            bTableCreated = true;
+            // CreateTable is skipped after the first context of T on the same database, so a
+            // second database name with the same T gets its own table.
+            lock (TablesCreated)
+            {
+                if (TablesCreated.Add(path)) Database.CreateTable<T>();
+            }
+
 
             Table = Database.Table<T>();
         }

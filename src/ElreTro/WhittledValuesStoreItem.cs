@@ -4,11 +4,13 @@ using SQLite;
 namespace ElreTro
 {
 	/// <summary>
-	/// Row keyed by wv_key; the primary key allows one value per key.
+	/// One value of a key; a key holds as many rows as it has values.
 	/// </summary>
 	public class WhittledValuesStoreItem
 	{
-		[PrimaryKey] public string wv_key { get; set; }
+		[PrimaryKey, AutoIncrement] public int wv_id { get; set; }
+		[Indexed] public string wv_key { get; set; }
+
 		public string wv_value { get; set; }
 		public DateTime add_date { get; set; }
 	}

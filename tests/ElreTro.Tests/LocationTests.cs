@@ -54,6 +54,8 @@ namespace ElreTro.Tests
                 Assert.Contains("longitude=\"2.3522\"", crumbs);
                 Assert.Contains("deviceId=\"5551234567\"", crumbs);
                 Assert.Contains("Fish & Chips", XDocument.Parse(crumbs).Descendants().Select(e => (string)e.Attribute("value")));
+                Assert.True(SpinWait.SpinUntil(() => new GpsStore().Count() == 0, 30000));
+
             }
             finally
             {
