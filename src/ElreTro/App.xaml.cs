@@ -207,7 +207,9 @@ namespace ElreTro
         protected async override void OnLaunched(LaunchActivatedEventArgs args)
         {
             // These handlers are attached on every launch, including relaunches where the window
-            // already has content, so one keyboard event can run them more than once.
+            // already has content, so they are removed first and each keyboard event runs them once.
+            InputPane.GetForCurrentView().Showing -= _OnInputPaneShowing;
+            InputPane.GetForCurrentView().Hiding -= _OnInputPaneHiding;
             InputPane.GetForCurrentView().Showing += _OnInputPaneShowing;
             InputPane.GetForCurrentView().Hiding += _OnInputPaneHiding;
 
@@ -309,9 +311,11 @@ namespace ElreTro
 
             // Bind the network change event handler...
             NetworkStatusChangedEventHandler NetworkStatusHandler = new NetworkStatusChangedEventHandler(OnNetworkStatusChange);
-            // The handler is bound on every launch, so if OnLaunched runs again, one network
-            // change is handled more than once.
+            // The handler is bound on every launch, and removed first, so if OnLaunched runs
+            // again, one network change is still handled once.
+            NetworkInformation.NetworkStatusChanged -= NetworkStatusHandler;
             NetworkInformation.NetworkStatusChanged += NetworkStatusHandler;
+
 
             return;
         }

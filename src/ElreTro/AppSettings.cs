@@ -573,10 +573,10 @@ namespace ElreTro
                 Message = "The ID is the wrong length.";
             }
             else {
-                double DumNumber;
-                // double.TryParse also accepts signs, decimals and exponents, so this is looser
-                // than "10 digits".
-                if (!double.TryParse(TestID, out DumNumber)) {
+                long DumNumber;
+                // NumberStyles.None takes digits only: no sign, decimal point or exponent.
+                if (!long.TryParse(TestID, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out DumNumber)) {
+
                     Message = "The ID is not a number."; 
                 }
                 else {

@@ -40,9 +40,11 @@ namespace ElreTro
             List<KeyValuePair<string, string>> Languages = AppSettings.LanguageList;
             int Index = LanguageListBox.SelectedIndex;
             // Ignores a cleared selection (-1), an index outside the list, and re-selecting the
-            // entry that was current when the flyout opened.
+            // entry that is current.
             if ((Index < 0) || (Index >= Languages.Count) || (Index == InitialSelection))
                 return;
+            InitialSelection = Index;
+
 
             // Set the new value in the user's settings store
             AppSettings.SetValue(AppSettings.FORCE_LANGUAGE, Languages[Index].Key);

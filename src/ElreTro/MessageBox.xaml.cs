@@ -62,13 +62,11 @@ namespace ElreTro
             else
             {
                 FirstButton.Content = Buttons[0];
-                // Removes the first entry from the caller's own list, so that list is shorter
-                // after Show returns.
-                Buttons.RemoveAt(0);
                 // The first button is index 0 from the XAML, and added buttons are 1, 2, and so
-                // on. Example: ["Yes","No","Cancel"] returns 0, 1 or 2.
+                // on. Example: ["Yes","No","Cancel"] returns 0, 1 or 2. The caller's list is left
+                // as it was.
                 int i = 1;
-                foreach(string ButtonText in Buttons)
+                foreach(string ButtonText in Buttons.Skip(1))
                 {
                     Button b = new Button();
                     // Added buttons copy the first button's size and margin so the row looks
@@ -182,7 +180,9 @@ namespace ElreTro
             t = new Task<int>(() =>
             {
                 mypane.BoxDoneEvent.WaitOne();
+                mypane.BoxDoneEvent.Dispose();
                 return mypane.Result;
+
             });
             t.Start();
             return t;

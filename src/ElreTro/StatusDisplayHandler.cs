@@ -26,7 +26,7 @@ namespace ElreTro
 
                 foreach (string StatusItem in aStatus)
                 {
-                    if (ItemCount > 150)
+                    if (ItemCount >= 150)
                     {
                         oTextBlock = new TextBlock();
                         oTextBlock.HorizontalAlignment = HorizontalAlignment.Left;
@@ -65,7 +65,7 @@ namespace ElreTro
                 
                 foreach (string StatusItem in aStatus)
                 {
-                    if (ItemCount > 150)
+                    if (ItemCount >= 150)
                     {
                         TextBlock oTextBlock;
                         oTextBlock = new TextBlock();

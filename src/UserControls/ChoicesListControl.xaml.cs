@@ -314,7 +314,16 @@ namespace UserControls
         // select a single list item by the string that corresponds to it
         public void SelectItem(string StringSelection)
         {
-            TheList.SelectedItem = StringSelection;
+            // The list holds MultilineListboxItems, so the one made from that string is selected.
+            foreach (object Item in TheList.Items)
+            {
+                if ((Item is MultilineListboxItem) && (((MultilineListboxItem)Item).Original == StringSelection))
+                {
+                    TheList.SelectedItem = Item;
+                    return;
+                }
+            }
         }
+
     }
 }

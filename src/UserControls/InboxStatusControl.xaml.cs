@@ -32,8 +32,8 @@ namespace UserControls
                     // The bar and ring are hidden by opacity rather than visibility, so switching
                     // between ring and bar is left to UseProgressRing and UseProgressBar.
                     bool Visible = LocalInboxService.Instance.IsRefreshActive || LocalInboxService.Instance.IsDownloadActive;
-                    // Uses the Opacity property's stored value, which is 0 until Opacity is set,
-                    // so the indicators stay invisible until then even while a refresh runs.
+                    // Uses the Opacity property's stored value, which is fully opaque until
+                    // Opacity is set.
                     RefreshProgressBar.Opacity = Visible ? _opacity : 0;
                     RefreshProgressRing.Opacity = Visible ? _opacity : 0;
                 }
@@ -44,26 +44,26 @@ namespace UserControls
         {
             get
             {
-                return true;
+                return RefreshProgressRing.Visibility == Windows.UI.Xaml.Visibility.Visible;
             }
             set
             {
-                // The value assigned is ignored: any assignment, even false, switches to the ring.
-                RefreshProgressBar.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
-                RefreshProgressRing.Visibility = Windows.UI.Xaml.Visibility.Visible;
+                // true switches to the ring, false to the bar.
+                RefreshProgressBar.Visibility = value ? Windows.UI.Xaml.Visibility.Collapsed : Windows.UI.Xaml.Visibility.Visible;
+                RefreshProgressRing.Visibility = value ? Windows.UI.Xaml.Visibility.Visible : Windows.UI.Xaml.Visibility.Collapsed;
             }
         }
         public bool UseProgressBar
         {
             get
             {
-                return true;
+                return RefreshProgressBar.Visibility == Windows.UI.Xaml.Visibility.Visible;
             }
             set
             {
-                // As with UseProgressRing, any assignment, even false, switches to the bar.
-                RefreshProgressRing.Visibility = Windows.UI.Xaml.Visibility.Collapsed;
-                RefreshProgressBar.Visibility = Windows.UI.Xaml.Visibility.Visible;
+                // As with UseProgressRing: true switches to the bar, false to the ring.
+                RefreshProgressRing.Visibility = value ? Windows.UI.Xaml.Visibility.Collapsed : Windows.UI.Xaml.Visibility.Visible;
+                RefreshProgressBar.Visibility = value ? Windows.UI.Xaml.Visibility.Visible : Windows.UI.Xaml.Visibility.Collapsed;
             }
         }
         // This is kind of an app dependent layout, and it's hard to do databinding, so
@@ -107,7 +107,8 @@ namespace UserControls
                 RefreshDetailText.FontSize = value;
             }
         }
-        private double _opacity;
+        private double _opacity = 1.0;
+
         public double Opacity
         {
             get

@@ -90,7 +90,9 @@ namespace UserControls
         {
             this.PhotoContainer.Children.Clear();
 
-            int count = m_PhotoControl.GetImageCount();
+            // A popup made without a photo control has no photos to show.
+            int count = (m_PhotoControl == null) ? 0 : m_PhotoControl.GetImageCount();
+
             // Hidden while no photo is shown, so there is nothing to delete.
             this.TrashButton.Visibility = Visibility.Collapsed;
             if (count == 0)
@@ -136,7 +138,8 @@ namespace UserControls
 
         private void DeleteButton_Click(object sender, RoutedEventArgs e)
         {
-            this.DeleteVisibleImage();
+            // The photo is deleted only once the confirmation's Yes is clicked.
+            this.ConfirmationBox.Visibility = Visibility.Visible;
         }
 
         private void DismissConfirmation_Tapped(object sender, TappedRoutedEventArgs e)

@@ -123,10 +123,10 @@ namespace ElreTro.Data
 
                 // invisble spacing
                 m_FormsGroup.Items.Add(new InvisibleSpacingItem(initialID++, null, "", "", (SolidColorBrush)Application.Current.Resources["IconColor1"], "", IPSUM, m_FormsGroup, ActionType.Store));
-                // Every spacing item records m_FormsGroup as its group, even the ones placed in
-                // the Resources and News groups.
-                m_ResourcesGroup.Items.Add(new InvisibleSpacingItem(initialID++, null, "", "", (SolidColorBrush)Application.Current.Resources["IconColor1"], "", IPSUM, m_FormsGroup, ActionType.Store));
-                m_NewsGroup.Items.Add(new InvisibleSpacingItem(initialID++, null, "", "", (SolidColorBrush)Application.Current.Resources["IconColor1"], "", IPSUM, m_FormsGroup, ActionType.Store));
+                // Each spacing item records the group it is placed in.
+                m_ResourcesGroup.Items.Add(new InvisibleSpacingItem(initialID++, null, "", "", (SolidColorBrush)Application.Current.Resources["IconColor1"], "", IPSUM, m_ResourcesGroup, ActionType.Store));
+                m_NewsGroup.Items.Add(new InvisibleSpacingItem(initialID++, null, "", "", (SolidColorBrush)Application.Current.Resources["IconColor1"], "", IPSUM, m_NewsGroup, ActionType.Store));
+
             }
         }
     }
