@@ -316,7 +316,6 @@ namespace ElreTro
             NetworkInformation.NetworkStatusChanged -= NetworkStatusHandler;
             NetworkInformation.NetworkStatusChanged += NetworkStatusHandler;
 
-
             return;
         }
 

@@ -576,7 +576,6 @@ namespace ElreTro
                 long DumNumber;
                 // NumberStyles.None takes digits only: no sign, decimal point or exponent.
                 if (!long.TryParse(TestID, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out DumNumber)) {
-
                     Message = "The ID is not a number."; 
                 }
                 else {

@@ -117,7 +117,6 @@ namespace ElreTro
             // Removed first, so a handler that has run before is not subscribed twice.
             DoWork -= new System.ComponentModel.DoWorkEventHandler(DoWorkHandler);
             DoWork += new System.ComponentModel.DoWorkEventHandler(DoWorkHandler);
-
             // Starts the worker and returns at once. The completion callback fires later, after
             // DoWork finishes.
             RunWorkerAsync();

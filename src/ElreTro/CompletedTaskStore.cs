@@ -47,7 +47,6 @@ namespace ElreTro
 			CompletedTaskItem existing = getItem(item.m_TaskId);
 			if (existing  != null)
 				return existing.m_Id;
-
 			lock (GetLockObject())
 			{
 				var ctx = GetContext();

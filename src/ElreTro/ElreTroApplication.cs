@@ -228,7 +228,6 @@ namespace ElreTro
 
             parameters.Add("isTablet", m_isTablet ? "true" : "false");
 
-
             return parameters;
         }
 

@@ -949,7 +949,6 @@ namespace ElreTro
                     for (int i = 0; i < bChecks.Length; i++)
                     {
                         if (i != EitherOrItem && bChecks[i] == true)
-
                         {
                             bOperationWasEitherOr = true;
                             bChecks[i] = false;

@@ -154,7 +154,6 @@ namespace ElreTro {
               m_choices = new List<Object>();
             }
             m_choices.Add(newChoice);
-
             list.Add(StringUtils.strReplace(listAddIndex.Add_value, "\r\n", "\n"));
           }
         }
@@ -334,7 +333,6 @@ namespace ElreTro {
         }
 
         handleChange();
-
 
         if (m_isStoreField)
         {
@@ -819,7 +817,6 @@ namespace ElreTro {
         string sCurrentIndex = getValueDisplay();
         ValidationRequirement valReq = null;
         indexedValidationtable.TryGetValue(sCurrentIndex, out valReq);
-
         if (valReq != null)
         {
           sValidationMessage = valReq.Validate(field.getValueDisplay());

@@ -635,7 +635,6 @@ namespace ElreTro {
 									// with only value and display set. Entries missing either
 									// value or display are skipped.
 									multiListField.addPermanentChoice (new string[] {sValue, sDisplay, null, null, null, null, null, null, null});
-
 								}
 							}
 
@@ -884,7 +883,6 @@ namespace ElreTro {
 				// The return tag, like each group list entry (separated by '|', e.g. "10_3|10_4"),
 				// is "templateId_groupId" (e.g. "10_3"): its first part, read into GroupId, is
 				// passed as getGroupByIds' template id.
-
 				string[] GroupKey = StringUtils.split (ReturnGroupTag, '_');
 				long GroupId = long.Parse (GroupKey[0]);
 				long TemplateId = long.Parse (GroupKey[1]);
@@ -1514,7 +1512,6 @@ namespace ElreTro {
 			{
 				if ((CurrentGroup != null) && (CurrentGroup.getRepeatingSequence() != null)) {
 					CurrentGroup.getRepeatingSequence().save(AppSettings.GetGlobalRepeatingSequenceId());
-
 				}
 			}
 			else

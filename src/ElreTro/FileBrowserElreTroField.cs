@@ -94,7 +94,6 @@ namespace ElreTro
                     extensions.AddRange(possibleExtensions);
                 }
             }    
-
             return extensions;
         }
 

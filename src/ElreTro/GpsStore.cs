@@ -53,7 +53,6 @@ namespace ElreTro
                     // The row's id goes with the copy, so removeItems can delete the row once sent.
                     NewGpsFix.fix_id = x.fix_id;
                     NewGpsFix.altitude = x.altitude;
-
                     NewGpsFix.course = x.course;
                     NewGpsFix.fix_time = x.fix_time;
                     NewGpsFix.latitude = x.latitude;

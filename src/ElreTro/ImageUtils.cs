@@ -35,7 +35,6 @@ namespace ElreTro
             {
                 // An older, larger image in the file is cut off first.
                 outputStream.Size = 0;
-
                 var encoder = await BitmapEncoder.CreateAsync(encoderId, outputStream);
                 // The format, alpha mode and dimensions must match the buffer layout, or the
                 // encoder misreads the bytes. Both DPI values are fixed at 96.

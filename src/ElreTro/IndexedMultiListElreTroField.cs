@@ -725,7 +725,6 @@ namespace ElreTro
 							m_choices.RemoveAt(iPos);
 							m_selections.RemoveAt(iPos);
 						}
-
 					}
 					this.populateList();
 				}

@@ -45,7 +45,6 @@ namespace ElreTro
                 return;
             InitialSelection = Index;
 
-
             // Set the new value in the user's settings store
             AppSettings.SetValue(AppSettings.FORCE_LANGUAGE, Languages[Index].Key);
 

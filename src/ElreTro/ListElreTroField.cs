@@ -253,7 +253,6 @@ namespace ElreTro
 			setValue(sValue, bValueFromUI);
 		}
 
-
 		/// <summary>
 		/// Sets only the selected index. When no choice matches exactly, the index stays -1.
 		/// </summary>

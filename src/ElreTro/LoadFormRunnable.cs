@@ -103,7 +103,6 @@ namespace ElreTro
                 }
 
                 formActivity.Form.setLayoutType(AppSettings.GetBoolValue(AppSettings.FORMS_SHOW_PANORAMAS) ? "panorama" : "standard");
-
                 formActivity.Form.Launch(bDiscardPreviousValues, ForceTitle, ForceDescription, TaskId);
 
                 //after launching a form that was a location launch point, after

@@ -521,7 +521,6 @@ namespace ElreTro
                                     throw new TimeoutException("No data for 30 seconds from " + sUrl);
                                 }
 
-
                                 // A manual refresh request cancels the download in progress; the
                                 // item is marked pending again so the next pass fetches it from
                                 // the start.
@@ -1052,7 +1051,6 @@ namespace ElreTro
                     // refresh timeout.
                     if (FileToDownload == 0 || !ServerUtils.IsConnectedToNetwork() ||
                         !String.IsNullOrEmpty(AppSettings.GetValue(AppSettings.LAST_REFRESH_ERROR)))
-
                     {
                         // A manual refresh raises ManualRefresh and sets CheckNowEvent, which ends
                         // this wait within at most one 2-second tick.
@@ -1118,7 +1116,6 @@ namespace ElreTro
             DoWork -= new DoWorkEventHandler(DoWorkHandler);
             DoWork += new DoWorkEventHandler(DoWorkHandler);
             RunWorkerAsync();
-
 
         }
 

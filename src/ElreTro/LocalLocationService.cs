@@ -414,7 +414,6 @@ namespace ElreTro
                             sURL += AppSettings.ALL_KEYS[iKeyIndex];
                             sURL += "\" value=\"";
                             sURL += XMLUtils.formatXmlString(sValue);
-
                             sURL += "\" />\r\n";
                         }
                     }

@@ -893,7 +893,6 @@ namespace ElreTro
                     {
                         throw new Exception("Invalid server response. No processing result.");
                     }
-
                     else
                     {
                         XElement Message = ProcessingResult.Elements().Where(Descendant => Descendant.Name == "Message").FirstOrDefault();
@@ -1267,7 +1266,6 @@ namespace ElreTro
                     }
 
                     try
-
                     {
                         BackGroundUploadFile.addFile(convertedPhotoInfo.FileName, convertedPhotoInfo.FileLength);
                     }
@@ -1360,7 +1358,6 @@ namespace ElreTro
                     while (!ServerUtils.IsConnectedToNetwork() && !CancellationPending)
                     {
                     }
-
                     /* time when we start an upload */
                     LastCheckStart = DateTime.Now;
 
@@ -1377,7 +1374,6 @@ namespace ElreTro
                         // The wait is 30 one-second slices, so network loss is noticed within
                         // about a second.
                         if (CheckNowEvent.WaitOne(1000) || !ServerUtils.IsConnectedToNetwork() || CancellationPending)
-
                         {
                             break;
                         }

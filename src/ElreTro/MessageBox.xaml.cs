@@ -182,7 +182,6 @@ namespace ElreTro
                 mypane.BoxDoneEvent.WaitOne();
                 mypane.BoxDoneEvent.Dispose();
                 return mypane.Result;
-
             });
             t.Start();
             return t;

@@ -419,7 +419,6 @@ namespace ElreTro
             // the current one.
             m_sCurrentSetKey = null;
             selectChoiceSet(m_sDefaultSetKey);
-
             base.reset();
         }
 

@@ -91,7 +91,6 @@ namespace ElreTro
                     // Looks the row up again by the id the insert gave it; a missing row throws
                     // into the catch.
                     OutboxItem outbox = context.Table.Where(e => e.m_ItemId == item.m_ItemId).FirstOrDefault();
-
                     if (!outbox.m_bDiagnosticItem)
                         OutboxFormCount++;
                     return item.m_ItemId;

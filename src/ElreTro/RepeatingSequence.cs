@@ -191,7 +191,6 @@ namespace ElreTro
         public void deleteItem(string sDeletionId, int? itemIdInteger)
         {
             long nItemId = AppSettings.GetGlobalRepeatingSequenceId();
-
             if (itemIdInteger!=null)
             {
                 m_itemTable.Remove((Int32)itemIdInteger);
@@ -317,7 +316,6 @@ namespace ElreTro
                 deleteItem(m_sReferenceId, (int)ItemId);
                 item = (RepeatingSequenceItem)m_itemTable[ItemId];
             }
-
             item.gatherValues();
             return item;
         }

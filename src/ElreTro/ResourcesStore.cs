@@ -25,7 +25,6 @@ namespace ElreTro
                 return existing.m_ItemId;
             }
 
-
             lock (GetLockObject())
             {
                 using (var context = GetContext())

@@ -678,7 +678,6 @@ namespace ElreTro
                 return;
             }
 
-
             // Set busy spinner for at least 4 seconds
             TimeSpan runTime = (DateTime.Now - startTime);
             // 40,000,000 ticks is 4 seconds (10,000,000 ticks per second). The wait covers

@@ -195,7 +195,6 @@ namespace ElreTro
                                 }
                                 os.Write(buffer, 0, read);
                                 remaining -= read;
-
                             }
                         }
                     }
@@ -245,7 +244,6 @@ namespace ElreTro
                                         {
                                             throw new IOException("Unexpected end of " + ((SendObjectFile)item).Filename);
                                         }
-
                                         // Only the bytes actually read are wrapped, so a short
                                         // read does not send stale buffer contents.
                                         IBuffer buffer = data.AsBuffer(0, read);

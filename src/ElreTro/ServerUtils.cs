@@ -345,7 +345,6 @@ namespace ElreTro
                 serverDataMap.Add(APPLICATIONS_KEY, Applications);
             }
 
-
             XElement LanguagesNode = (from Descendant in doc.Descendants()
                                       where Descendant.Name == "Languages"
                                       select Descendant).FirstOrDefault();
@@ -418,7 +417,6 @@ namespace ElreTro
                         // A missing title attribute gives null here, and both the title and the
                         // URL must be non-empty for the entry to be kept.
                         if (!string.IsNullOrEmpty(sTitle) && sUrl.Length > 0)
-
                         {
                             UrlDefinition newDefinition = new UrlDefinition(sTitle, sUrl);
                             UrlDefinitions.Add(newDefinition);
@@ -619,7 +617,6 @@ namespace ElreTro
                 RequestCompletedEvent = null;
 
                 if (handler != null)
-
                 {
                     handler.updateStatus("Retrieving Data");
                 }

@@ -52,7 +52,6 @@ namespace ElreTro
             {
                 // Oldest (lowest id) first, so the surplus removed is the oldest rows.
                 List<T> tablestuff = (from e in pStoreContext.Table orderby e.m_ItemId select e).ToList();
-
                 int iMaxCounter = 0;
                 int iItemsToRemove = iCount - m_iMaxItems;
                 foreach (StatusItem x in tablestuff)

@@ -34,7 +34,6 @@ namespace ElreTro
                 if (TablesCreated.Add(path)) Database.CreateTable<T>();
             }
 
-
             Table = Database.Table<T>();
         }
 

@@ -52,7 +52,6 @@ namespace ElreTro {
                 // Keeps tab, newline, carriage return and characters from 0x20 up to 0xFFFD
                 // (surrogate pairs included); every other character is dropped.
                 if ((ch >= 0x0020 && ch <= 0xFFFD) || ch == '\t' || ch == '\n' || ch == '\r')
-
                     outString.Append(ch);
             }
 

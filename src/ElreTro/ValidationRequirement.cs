@@ -134,7 +134,6 @@ using System.Collections.Generic;
             sValidationMessage += " ";
 
             if (saValues.Count == 1) {
-
                 sValidationMessage += saValues[0];
             } else {
                 // Example: "<" with 3 and 9 gives "Value must be less than one of the following:"

@@ -10,7 +10,6 @@ namespace ElreTro
 	{
 		[PrimaryKey, AutoIncrement] public int wv_id { get; set; }
 		[Indexed] public string wv_key { get; set; }
-
 		public string wv_value { get; set; }
 		public DateTime add_date { get; set; }
 	}

@@ -204,7 +204,6 @@ namespace ElreTro
             //
             m_Layout.FieldChanged += FieldChanged;
             m_Layout.ScanClick += BarCodeButtonClick;
-
             m_Layout.ClearClick += BarCodeClearButtonClick;
             //
             // Establish the default value in case not launched

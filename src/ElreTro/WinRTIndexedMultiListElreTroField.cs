@@ -242,7 +242,6 @@ namespace ElreTro
                 // Required-done follows the shown text, so a value that matches no choice does
                 // not count as done.
                 m_Layout.RequiredDone = !string.IsNullOrEmpty(sDisplay);
-
             }
             if (m_List != null && !bValueFromUI)
             {

@@ -277,7 +277,6 @@ namespace ElreTro
             setValueToDefault();
 
 
-
             if (bFillColumn)
             {
                 return m_List;

@@ -378,7 +378,6 @@ namespace ElreTro
 									m_Layout.AddImageToList(fileTask.GetResults());
 							}
 						}
-
 					}
 				}
 			}

@@ -113,7 +113,6 @@ namespace ElreTro
                 {
                     MessageBox.Show(null, "The requested item is not available. The link is not valid.");
                 }
-
             }
 
             if (m_Layout != null)

@@ -324,6 +324,5 @@ namespace UserControls
                 }
             }
         }
-
     }
 }

@@ -108,7 +108,6 @@ namespace UserControls
             }
         }
         private double _opacity = 1.0;
-
         public double Opacity
         {
             get

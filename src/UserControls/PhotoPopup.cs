@@ -92,7 +92,6 @@ namespace UserControls
 
             // A popup made without a photo control has no photos to show.
             int count = (m_PhotoControl == null) ? 0 : m_PhotoControl.GetImageCount();
-
             // Hidden while no photo is shown, so there is nothing to delete.
             this.TrashButton.Visibility = Visibility.Collapsed;
             if (count == 0)

@@ -97,7 +97,6 @@ namespace ElreTro.Tests
             {
                 sequence.addItem();
                 ((BarCodeElreTroField)form.getField(1)).receiveBarCode(name);
-
                 Assert.True(form.executeCommand(ElreTroFormCommands.FORM_COMMAND_SAVE_REPEATING_SEQUENCE, out error));
             }
             Assert.Contains("<Iteration action=\"delete\" rs_itemId=\"7\"", sequence.doSave("delete", 7));
@@ -133,12 +132,10 @@ namespace ElreTro.Tests
             faults.afterSubmission();
             Assert.DoesNotContain("Wet", faults.populateList());
             Assert.Equal("", faults.getValueDisplay());
-
         }
 
         [Fact]
         public void GlobalValuesAreEscapedInTheSubmission()
-
         {
             Forms.Store(Forms.Xml(100));
             ElreTroForm.saveGlobalKeyValue("banner", "Smith & <Sons>");
@@ -152,7 +149,6 @@ namespace ElreTro.Tests
                 ElreTroForm.clearGlobalKeyValues();
             }
         }
-
 
         [Fact]
         public void OnlyAddedOrUpdatedFormsAreStored()

@@ -66,6 +66,5 @@ namespace ElreTro.Tests
             Assert.NotNull(new FormStore().GetIndex(100));
             Assert.Equal(categories, new ResourceCategoriesStore().Count());
         }
-
     }
 }

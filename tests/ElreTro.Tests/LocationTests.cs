@@ -55,14 +55,12 @@ namespace ElreTro.Tests
                 Assert.Contains("deviceId=\"5551234567\"", crumbs);
                 Assert.Contains("Fish & Chips", XDocument.Parse(crumbs).Descendants().Select(e => (string)e.Attribute("value")));
                 Assert.True(SpinWait.SpinUntil(() => new GpsStore().Count() == 0, 30000));
-
             }
             finally
             {
                 CultureInfo.DefaultThreadCurrentCulture = culture;
             }
         }
-
 
         [Fact]
         public void ARecentFixGoesWithASubmission()
@@ -74,7 +72,6 @@ namespace ElreTro.Tests
             CultureInfo.CurrentCulture = culture;
             Assert.Contains("latitude=\"51.5072\"", attributes);
             Assert.Contains("longitude=\"-0.1276\"", attributes);
-
         }
     }
 }

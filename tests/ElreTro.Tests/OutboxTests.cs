@@ -56,7 +56,6 @@ namespace ElreTro.Tests
             Assert.Contains("01Łódź", upload);
         }
 
-
         [Fact]
         public void B_UploadSendsQueuedItemsAndKeepsThoseTheServerRefuses()
         {

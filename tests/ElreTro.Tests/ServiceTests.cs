@@ -34,6 +34,5 @@ namespace ElreTro.Tests
             ServerFixture.Outside(begin);
             Assert.True(isBusy());
         }
-
     }
 }

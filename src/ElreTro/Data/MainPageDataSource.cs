@@ -126,7 +126,6 @@ namespace ElreTro.Data
                 // Each spacing item records the group it is placed in.
                 m_ResourcesGroup.Items.Add(new InvisibleSpacingItem(initialID++, null, "", "", (SolidColorBrush)Application.Current.Resources["IconColor1"], "", IPSUM, m_ResourcesGroup, ActionType.Store));
                 m_NewsGroup.Items.Add(new InvisibleSpacingItem(initialID++, null, "", "", (SolidColorBrush)Application.Current.Resources["IconColor1"], "", IPSUM, m_NewsGroup, ActionType.Store));
-
             }
         }
     }

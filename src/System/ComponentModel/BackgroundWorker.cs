@@ -95,7 +95,6 @@ namespace System.ComponentModel
             // can start a new run.
             IsBusy = false;
             OnRunWorkerCompleted(new RunWorkerCompletedEventArgs() { Result = args.Result, Cancelled = args.Cancel });
-
         }
     }
 
