@@ -190,7 +190,7 @@ namespace ElreTro
         /// </summary>
         public void deleteItem(string sDeletionId, int? itemIdInteger)
         {
-            long nItemId = AppSettings.GetGlobalRepeatingSequenceId();
+            long nItemId = (itemIdInteger != null) ? (Int32)itemIdInteger : AppSettings.GetGlobalRepeatingSequenceId();
             if (itemIdInteger!=null)
             {
                 m_itemTable.Remove((Int32)itemIdInteger);
