@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using SQLite;
@@ -14,7 +15,8 @@ namespace ElreTro
     {
         // hack to work around Sqlite problem on winRT :( 
         // The table is created once for each database file that holds T.
-        private static readonly System.Collections.Generic.HashSet<string> TablesCreated = new System.Collections.Generic.HashSet<string>();
+        private static readonly HashSet<string> TablesCreated = new HashSet<string>();
+
 
         public TableQuery<T> Table;
         public SQLiteConnection Database;

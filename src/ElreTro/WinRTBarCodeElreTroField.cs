@@ -100,11 +100,9 @@ namespace ElreTro
         void BarCodeClearButtonClick(object sender, RoutedEventArgs e)
         {
             setValue("", false);
-            if (TextControl != null)
-            {
-                TextControl.Text = "";
-            }
+            reportSuccessfulRead("");
             FieldChanged();
+
         }
         
         //--------------------------------------------------------------

@@ -57,14 +57,14 @@ namespace UserControls
         {
             get
             {
-                return RefreshProgressBar.Visibility == Windows.UI.Xaml.Visibility.Visible;
+                return !UseProgressRing;
             }
             set
             {
-                // As with UseProgressRing: true switches to the bar, false to the ring.
-                RefreshProgressRing.Visibility = value ? Windows.UI.Xaml.Visibility.Collapsed : Windows.UI.Xaml.Visibility.Visible;
-                RefreshProgressBar.Visibility = value ? Windows.UI.Xaml.Visibility.Visible : Windows.UI.Xaml.Visibility.Collapsed;
+                // true switches to the bar, false to the ring.
+                UseProgressRing = !value;
             }
+
         }
         // This is kind of an app dependent layout, and it's hard to do databinding, so
         // I am just going to go ahead and use direct properties: Z-axis order doesn't even
