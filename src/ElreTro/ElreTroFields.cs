@@ -378,7 +378,7 @@ namespace ElreTro {
       {
         // selectOnValue is expected as "x;fieldKey"; a value with no ';' makes index 1 throw.
         string[] fieldKeyVal = selectOnValue.Split(';');
-        ElreTroField idxField = m_form.getFieldByKey((string)fieldKeyVal[1]);
+        ElreTroField idxField = m_form.getFieldByKey(fieldKeyVal[1]);
         if (idxField != null)
         {
           idxField.addKeyedListListener(this);

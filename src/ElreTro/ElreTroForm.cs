@@ -469,11 +469,11 @@ namespace ElreTro {
 							fieldRef = App.application.getClientFactory().createNotesField (FieldTemplateId, FieldKeyToIndexUnder, FsTitle, bIsRequired, sDisplayMessage);
 							foreach (XElement history in fieldElement.Elements("History")) {
 								string historyKey = (string) history.Attribute("key") ?? "";
-								NotesHistorySet set = new NotesHistorySet(historyKey, (List<NotesHistoryItem>) null);
+								NotesHistorySet set = new NotesHistorySet(historyKey, null);
 								foreach (XElement note in history.Elements("Note")) {
 									string user = (string) note.Attribute("user") ?? "";
 									// A note without a timestamp gets -1.
-									Int64 timestamp = (Int64?) ((Int64?) note.Attribute("timestamp")) ?? -1;
+									Int64 timestamp = (Int64?)note.Attribute("timestamp") ?? -1;
 									string description = note.Value;
 									NotesElreTroField.AddHistoryItem (set, user, timestamp, description);
 								}
@@ -523,7 +523,7 @@ namespace ElreTro {
 						case "List":
 						case "IndexedList":
 							// Menu, List and IndexedList all produce the same indexed list field.
-							IndexedListElreTroField	indexedListField = (IndexedListElreTroField) App.application.getClientFactory().createIndexedListField (FieldTemplateId, FieldKeyToIndexUnder, FsTitle, null, sDisplayMessage);
+							IndexedListElreTroField	indexedListField = App.application.getClientFactory().createIndexedListField (FieldTemplateId, FieldKeyToIndexUnder, FsTitle, null, sDisplayMessage);
 							fieldRef = indexedListField;
 
 							fieldRef.setRequired (bIsRequired);
@@ -540,14 +540,14 @@ namespace ElreTro {
 									string sCommand = (string) ChoiceSetNode.Attribute ("command") ?? "";
 									// The || keeps hasAdditionalInfo true once any set has info
 									// items. The call is placed first so it runs for every set.
-									hasAdditionalInfo = this.addIndexedListChoiceNodes ((KeyedIndexedList)indexedListField, ChoiceSetNode, sKey, sCommand) || hasAdditionalInfo;
+									hasAdditionalInfo = this.addIndexedListChoiceNodes (indexedListField, ChoiceSetNode, sKey, sCommand) || hasAdditionalInfo;
 								}
 								if (KeyCount == 0) {
-									hasAdditionalInfo = this.addIndexedListChoiceNodes ((KeyedIndexedList)indexedListField, fieldElement, "default", null) || hasAdditionalInfo;
+									hasAdditionalInfo = this.addIndexedListChoiceNodes (indexedListField, fieldElement, "default", null) || hasAdditionalInfo;
 								}
 							}
 							else {
-								this.addIndexedListItemNodes ((KeyedIndexedList)indexedListField, fieldElement);
+								this.addIndexedListItemNodes (indexedListField, fieldElement);
 							}
 
 							indexedListField.setAllowAdd (ToBool((string) fieldElement.Attribute ("allowAdd"), false));
@@ -573,7 +573,7 @@ namespace ElreTro {
 								// reference fields are added.
 								indexedListField.SetSelectionKeyType (ChoiceType, ChoiceSeparator);
 
-								this.addIndexedListKeySelection ((KeyedIndexedList)indexedListField, KeySelection);
+								this.addIndexedListKeySelection (indexedListField, KeySelection);
 							}
 
 
@@ -582,7 +582,7 @@ namespace ElreTro {
 
 						case "Multi-List":
 						case "IndexedMultiList":
-							IndexedMultiListElreTroField  multiListField = (IndexedMultiListElreTroField) App.application.getClientFactory().createIndexedMultiListField (FieldTemplateId, FieldKeyToIndexUnder, FsTitle, bIsRequired, null, sDisplayMessage);
+							IndexedMultiListElreTroField  multiListField = App.application.getClientFactory().createIndexedMultiListField (FieldTemplateId, FieldKeyToIndexUnder, FsTitle, bIsRequired, null, sDisplayMessage);
 							fieldRef = multiListField;
 
 							bool	haveAnyChoiceNodes = false;
@@ -600,7 +600,7 @@ namespace ElreTro {
 								}
 							}
 							else {		// Assume new choice set.
-								this.addIndexedListItemNodes ((KeyedIndexedList)multiListField, fieldElement);
+								this.addIndexedListItemNodes (multiListField, fieldElement);
 							}
 
 							multiListField.setEitherOr (ToBool((string) fieldElement.Attribute ("eitherOr"), false));
@@ -829,7 +829,7 @@ namespace ElreTro {
 							Dictionary<string, string> pairTable = this.GetAllAttributes (fieldElement);
 							foreach (XElement PairElement in fieldElement.Elements ("FieldAttribute")) {
 								string Key = (string) PairElement.Attribute ("key") ?? "";
-								string sValue = (string) PairElement.Value.Trim ();
+								string sValue = PairElement.Value.Trim ();
 								pairTable.Add (Key, sValue);
 							}
 							fieldRef.setAttributes (pairTable);
@@ -873,7 +873,7 @@ namespace ElreTro {
 			}
 
 			for (int i = 0; i < RepeatingSequenceList.Count; ++i) {
-				Object[]  aPair = (Object[]) RepeatingSequenceList[i];
+				Object[]  aPair = RepeatingSequenceList[i];
 				ElreTroField fieldRef = (ElreTroField) aPair[0];
 				string ReturnGroupTag = (string) aPair[1];
 				string GroupTagList = (string) aPair[2];
@@ -1011,7 +1011,7 @@ namespace ElreTro {
 					break;
 				default:
 					DefaultType = ElreTroField.DefaultTypes.SPECIFICVALUE;
-					returnValue = (string) childElement.Value.Trim();
+					returnValue = childElement.Value.Trim();
 					break;
 				}
 			}
@@ -2636,7 +2636,7 @@ namespace ElreTro {
 			if (AppSettings.globalValueIds.Count > 0) {
 				XmlSubmission += "<GlobalValues>\r\n";
 				foreach (KeyValuePair<string, string> keyVal in AppSettings.globalValueIds) {
-					KeyValuePair<string, string>	kvPair = (KeyValuePair<string,string>)keyVal;
+					KeyValuePair<string, string>	kvPair = keyVal;
 					XmlSubmission = XmlSubmission + "<Value key=\"" + XMLUtils.formatXmlString(kvPair.Key) + "\">" + XMLUtils.formatXmlString(kvPair.Value) + "</Value>\r\n";
 				}
 				XmlSubmission += "</GlobalValues>\r\n";

@@ -99,7 +99,7 @@ namespace ElreTro
                 var result = tempFile.GetBasicPropertiesAsync();
                 result.AsTask().Wait();
                 // Size is an unsigned 64-bit count cast to long.
-                lSize = (long)        ((BasicProperties)result.GetResults()).Size;
+                lSize = (long)result.GetResults().Size;
             }
             catch
             {
