@@ -214,31 +214,31 @@ namespace ElreTro
         {
             if (m_Layout != null)
             {
-                FrameworkElement element = m_Layout as FrameworkElement;
+                FrameworkElement element = m_Layout;
                 // Parent can be null while the control still sits in a panel, so VisualParent is
                 // the fallback; only Panel parents can remove it.
-                object parent = ((FrameworkElement)m_Layout).Parent;
+                object parent = m_Layout.Parent;
                 if (parent == null)
                 {
                     parent = VisualParent;
                 }
                 if (parent is Panel)
                 {
-                    ((Panel)parent).Children.Remove((UIElement)m_Layout);
+                    ((Panel)parent).Children.Remove(m_Layout);
                 }
             }
 
             if (m_List != null)
             {
-                FrameworkElement element = m_List as FrameworkElement;
-                object parent = ((FrameworkElement)m_List).Parent;
+                FrameworkElement element = m_List;
+                object parent = m_List.Parent;
                 if (parent == null)
                 {
                     parent = VisualParent;
                 }
                 if (parent is Panel)
                 {
-                    ((Panel)parent).Children.Remove((UIElement)m_List);
+                    ((Panel)parent).Children.Remove(m_List);
                 }
             }
         }
@@ -307,7 +307,7 @@ namespace ElreTro
                         // semicolons.
                         HeaderText += " | ";
                     }
-                    HeaderText += (String)m_choices.ElementAt((int)i);
+                    HeaderText += (String)m_choices.ElementAt(i);
                 }
             }
             if (HeaderText.Length == 0)

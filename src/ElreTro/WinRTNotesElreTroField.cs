@@ -84,17 +84,17 @@ namespace ElreTro
                 return;
             }
 
-            FrameworkElement element = m_Layout as FrameworkElement;
+            FrameworkElement element = m_Layout;
             // Parent can be null while the control is still in a panel; VisualParent is the
             // fallback, and only Panel parents can remove it.
-            object parent = ((FrameworkElement)m_Layout).Parent;
+            object parent = m_Layout.Parent;
             if (parent == null)
             {
                 parent = VisualParent;
             }
             if (parent is Panel)
             {
-                ((Panel)parent).Children.Remove((UIElement)m_Layout);
+                ((Panel)parent).Children.Remove(m_Layout);
             }
         }
 

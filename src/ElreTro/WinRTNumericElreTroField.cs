@@ -83,17 +83,17 @@ namespace ElreTro
                 return;
             }
 
-            FrameworkElement element = m_Layout as FrameworkElement;
+            FrameworkElement element = m_Layout;
             // Falls back to VisualParent when Parent is null; only a Panel parent can remove the
             // control.
-            object parent = ((FrameworkElement)m_Layout).Parent;
+            object parent = m_Layout.Parent;
             if (parent ==null)
             {
                 parent = VisualParent;
             }
             if (parent is Panel)
             {
-                ((Panel)parent).Children.Remove((UIElement)m_Layout);
+                ((Panel)parent).Children.Remove(m_Layout);
             }
         }
 

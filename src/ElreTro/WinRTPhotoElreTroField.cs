@@ -291,7 +291,7 @@ namespace ElreTro
 				Panel panel = (Panel)w;
 
                 // Remove the view from the parent
-                panel.Children.Remove((UIElement)m_Layout);
+                panel.Children.Remove(m_Layout);
             }
         }
 

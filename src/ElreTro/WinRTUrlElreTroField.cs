@@ -163,7 +163,7 @@ namespace ElreTro
 
             // The earlier null check means this always picks m_Layout, and only m_Layout is
             // removed.
-            FrameworkElement me = (m_Layout != null) ? m_Layout : (FrameworkElement)m_ResourceControl;
+            FrameworkElement me = (m_Layout != null) ? m_Layout : m_ResourceControl;
             object parent = me.Parent;
             if (parent == null)
                 parent = VisualParent;
