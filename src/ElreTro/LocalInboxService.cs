@@ -492,7 +492,7 @@ namespace ElreTro
                     request.Abort();
                 }
                 RequestCompletedEvent = null;
-                var response = request.EndGetResponse( (IAsyncResult)async );
+                var response = request.EndGetResponse(async);
 
    
                 Boolean bCanceled = false;

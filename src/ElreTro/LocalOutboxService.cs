@@ -1172,7 +1172,7 @@ namespace ElreTro
                     // example, an item completed 2.5 seconds ago gives 25,000,000 ticks, which
                     // becomes submissionTimeOffset="2500". A device clock behind EndTime gives a
                     // negative value.
-                    sUpdated += (long)(Span.Ticks / 10000);
+                    sUpdated += Span.Ticks / 10000;
                     sUpdated += "\" ";
 
                     /* add all the remaining content in the original */
