@@ -45,7 +45,7 @@ namespace ElreTro
             lock (GetLockObject())
             {
                 StoreContext<PhotoIndex> context = GetContext();
-                var dbRecord = context.Table.Where(e => (Int64)e.RecordId == Id).FirstOrDefault();
+                var dbRecord = context.Table.Where(e => e.RecordId == Id).FirstOrDefault();
                 return dbRecord;
             }
         }
@@ -108,7 +108,7 @@ namespace ElreTro
             lock (GetLockObject())
             {
                 StoreContext<PhotoIndex> context = GetContext();
-                var dbRecord = context.Table.Where(e => (Int64)e.RecordId == PhotoID).FirstOrDefault();
+                var dbRecord = context.Table.Where(e => e.RecordId == PhotoID).FirstOrDefault();
                 if (dbRecord != null)
                 {
                     FileUtils.DeleteLocalFile(dbRecord.FileName);
@@ -122,7 +122,7 @@ namespace ElreTro
             lock (GetLockObject())
             {
                 StoreContext<PhotoIndex> context = GetContext();
-                var dbRecord = context.Table.Where(e => (Int64)e.RecordId == PhotoID).FirstOrDefault();
+                var dbRecord = context.Table.Where(e => e.RecordId == PhotoID).FirstOrDefault();
                 if (dbRecord == null)
                     return null;
                 else
@@ -208,7 +208,7 @@ namespace ElreTro
             lock (GetLockObject())
             {
                 StoreContext<PhotoIndex> context = GetContext();
-                var PhotoItem = context.Table.Where(e => (Int64)e.RecordId == ID).FirstOrDefault();
+                var PhotoItem = context.Table.Where(e => e.RecordId == ID).FirstOrDefault();
                 if (PhotoItem == null)
                     return;
                 PhotoItem.FileName = NewFilename;
