@@ -2295,7 +2295,6 @@ namespace ElreTro {
 		/// </summary>
 		public void	ConfigureForTSValues (bool DiscardSavedValues) {
 			int FieldCount = m_fields.Count;
-			int GroupCount = m_fieldGroups.Count;
 
 			if (DiscardSavedValues) {
 				PhotoStore   PS = new PhotoStore();
@@ -2623,7 +2622,6 @@ namespace ElreTro {
 			App.application.GetXMLSubmissionParameters (ref XmlSubmission);
 			// Times are written only when both start and end have been set.
 			if (m_StartTime != DateTime.MinValue && m_EndTime != DateTime.MinValue) {
-				String	StartString = String.Format ("{0:yyyy/MM/dd HH:mm:ss.fff}", m_StartTime);
 				XmlSubmission += " startTime=\"" + String.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", m_StartTime) + "\" endTime=\"" + String.Format ("{0:yyyy/MM/dd HH:mm:ss.fff}", m_EndTime) + "\"";
 			}
 			

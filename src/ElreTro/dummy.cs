@@ -22,7 +22,7 @@ namespace ElreTro
                 options.DisplayApplicationPicker = false;
 
                 // Launch the retrieved file
-                var success = await Windows.System.Launcher.LaunchFileAsync(file, options);
+                await Windows.System.Launcher.LaunchFileAsync(file, options);
             }
         }
     }
