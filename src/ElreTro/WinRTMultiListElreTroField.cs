@@ -214,7 +214,6 @@ namespace ElreTro
         {
             if (m_Layout != null)
             {
-                FrameworkElement element = m_Layout;
                 // Parent can be null while the control still sits in a panel, so VisualParent is
                 // the fallback; only Panel parents can remove it.
                 object parent = m_Layout.Parent;
@@ -230,7 +229,6 @@ namespace ElreTro
 
             if (m_List != null)
             {
-                FrameworkElement element = m_List;
                 object parent = m_List.Parent;
                 if (parent == null)
                 {

@@ -84,7 +84,6 @@ namespace ElreTro
                 return;
             }
 
-            FrameworkElement element = m_Layout;
             // Parent can be null while the control is still in a panel; VisualParent is the
             // fallback, and only Panel parents can remove it.
             object parent = m_Layout.Parent;

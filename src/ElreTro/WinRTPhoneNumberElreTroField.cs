@@ -83,7 +83,6 @@ namespace ElreTro
                 return;
             }
 
-            FrameworkElement element = m_Layout;
             // Falls back to VisualParent when Parent is null; only a Panel parent can remove the
             // control.
             object parent = m_Layout.Parent;
