@@ -275,7 +275,6 @@ namespace ElreTro
         /// </summary>
         public bool RestoreAppState()
         {
-            long tombstoneFormId = AppSettings.GetLongValue(AppSettings.TOMBSTONE_FORM_ID);
             AppSettings.SetValue(AppSettings.TOMBSTONE_FORM_ID, -1);
             return true;
         }

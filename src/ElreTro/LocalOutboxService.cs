@@ -1014,9 +1014,6 @@ namespace ElreTro
         public async Task<bool> submitData(OutboxItem Item)
         {
             DateTime Start = DateTime.Now;
-            String sFormResultString = Item.getName();
-            DateTime EndTime = Item.getEndTime();
-            String UserId = Item.getUserID();
             String DiagnosticFileName = String.Format("outboxitem_{0}.xml", Item.m_SubmissionGuid.ToString());
             // Upload files are named after the item id first, with the submission-Guid name as the
             // fallback. CreateOutboxUploadFile writes only the Guid name.

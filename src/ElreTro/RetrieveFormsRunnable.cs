@@ -482,7 +482,6 @@ namespace ElreTro
 
                 NonPersistentFormStore.Clear(); // Clear any temporary forms
 
-                DateTime startTime = DateTime.Now;
 
                 Error = "";
                 try
