@@ -65,7 +65,6 @@ namespace ElreTro
 
         public void removeValuesForForm(long iFormId)
         {
-            String sWhere = iFormId + "_%'";
 
             lock (GetLockObject())
             {
