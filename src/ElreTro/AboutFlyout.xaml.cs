@@ -128,7 +128,6 @@ namespace ElreTro
 
         private void FlyoutButton_Click(object sender, RoutedEventArgs e)
         {
-            Button button = sender as Button;
         }
 
         private void TextBlock_Tapped(object sender, TappedRoutedEventArgs e)

@@ -130,7 +130,6 @@ namespace ElreTro
 
         private void FlyoutButton_Click(object sender, RoutedEventArgs e)
         {
-            Button b = sender as Button;
         }
 
         private void TextBlock_Tapped(object sender, TappedRoutedEventArgs e)

@@ -122,7 +122,6 @@ namespace ElreTro
         private void FlyoutButton_Click(object sender, RoutedEventArgs e)
         {
                         
-            Button ClickedButton = sender as Button;
         }
 
         /// <summary>

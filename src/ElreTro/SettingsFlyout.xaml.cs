@@ -285,7 +285,6 @@ namespace ElreTro
 
         private void FlyoutButton_Click(object sender, RoutedEventArgs e)
         {
-            var button = sender as Button;
         }
 
         private void OutboxButton_Click(object sender, RoutedEventArgs e)

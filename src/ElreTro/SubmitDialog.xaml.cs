@@ -102,7 +102,7 @@ namespace ElreTro
                 var launcherOptions = new Windows.System.LauncherOptions();
                 launcherOptions.DisplayApplicationPicker = true;
                 var file = await ApplicationData.Current.LocalFolder.GetFileAsync(SavedLocalFile);
-                bool success = await Launcher.LaunchFileAsync(file, launcherOptions); 
+                await Launcher.LaunchFileAsync(file, launcherOptions);
             }
 
             // Unlike the other handlers, this casts Parent without checking it is a Popup.
