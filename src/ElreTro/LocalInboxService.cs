@@ -332,10 +332,10 @@ namespace ElreTro
             bCanStartRefresh = true;
             RefreshStatus = "";
 
-            LocalInboxServiceStatusHandler temp2 = RefreshDone;
-            if (temp2 != null)
+            LocalInboxServiceStatusHandler temp = RefreshDone;
+            if (temp != null)
             {
-                temp2(String.IsNullOrEmpty(sFinalMessage) ? "Refresh Done" : sFinalMessage);
+                temp(String.IsNullOrEmpty(sFinalMessage) ? "Refresh Done" : sFinalMessage);
             }
 
             // we may have deletes as well as updates, so retrieve all local resources
@@ -616,8 +616,8 @@ namespace ElreTro
 
                     // Group 0 of the main page holds forms, group 1 resource categories and group
                     // 2 news.
-                    var group3 = sampleDataGroups.ElementAt(0);
-                    group3.Items.Clear();
+                    var formsGroup = sampleDataGroups.ElementAt(0);
+                    formsGroup.Items.Clear();
 
                     // update the buttons
                     if (Store.Count() != 0)
@@ -627,7 +627,7 @@ namespace ElreTro
                         {
                             if (Item.bMainPageForm)
                             {
-                                AddFormButton(group3, Item.Title, Item.Description, Item.Id);
+                                AddFormButton(formsGroup, Item.Title, Item.Description, Item.Id);
                             }
                         }
                     }
@@ -741,8 +741,8 @@ namespace ElreTro
 
                     var sampleDataGroups = MainPageDataSource.GetGroups();
 
-                    var group3 = sampleDataGroups.ElementAt(2);
-                    group3.Items.Clear();
+                    var newsGroup = sampleDataGroups.ElementAt(2);
+                    newsGroup.Items.Clear();
 
                     // update the buttons
                     if (Store.Count() != 0)
@@ -761,7 +761,7 @@ namespace ElreTro
                                 String SubtitleString = Dt.ToString(System.Globalization.DateTimeFormatInfo.CurrentInfo.ShortDatePattern) + " " + Dt.ToString(System.Globalization.DateTimeFormatInfo.CurrentInfo.ShortTimePattern);
                                 SubtitleString = SubtitleString + "\n" + Item.m_Subtitle;
 
-                                AddNewsButton(group3, Item.m_ItemId, Item.m_Title, SubtitleString, Item.m_CategoryID);
+                                AddNewsButton(newsGroup, Item.m_ItemId, Item.m_Title, SubtitleString, Item.m_CategoryID);
                             }
                         }
                     }
@@ -805,8 +805,8 @@ namespace ElreTro
 
                     // This shares group 2 with the news items, so whichever of the two runs last
                     // decides what the group shows.
-                    var group3 = sampleDataGroups.ElementAt(2);
-                    group3.Items.Clear();
+                    var newsGroup = sampleDataGroups.ElementAt(2);
+                    newsGroup.Items.Clear();
 
                     // update the buttons
                     if (Store.Count() != 0)
@@ -814,7 +814,7 @@ namespace ElreTro
                         List<NewsItem> CategoryList = Store.GetCategories();
                         foreach (NewsItem Item in CategoryList)
                         {
-                            AddNewsCategoryButton(group3, Item.m_Title, null, Item.m_CategoryID);
+                            AddNewsCategoryButton(newsGroup, Item.m_Title, null, Item.m_CategoryID);
                         }
                     }
                 }
