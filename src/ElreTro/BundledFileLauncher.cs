@@ -5,7 +5,7 @@ using Windows.Storage;
 
 namespace ElreTro
 {
-    public class dummy
+    public class BundledFileLauncher
     {
         /// <summary>
         /// Opens a bundled file from the app's install folder in the default handler; async void
