@@ -34,13 +34,11 @@ namespace ElreTro
 				return "";
 			}
 
-			var sFieldKeyValue = sFieldKey;
-		
 			try {
 				lock (GetLockObject()) {
 					using (var context = GetContext ()) {
 						 TombstoneIndex item = (from e in context.Table
-                                         where e.field_key == sFieldKeyValue
+                                         where e.field_key == sFieldKey
                                          select e).FirstOrDefault();
 						 sReturnValue = (item == null) ? null : item.field_value;
 					}
@@ -56,23 +54,22 @@ namespace ElreTro
 			// Null is stored as "", so a stored key never reads back as null.
 			if (sFieldValue == null) sFieldValue = "";
 
-			var sFieldKeyValue = sFieldKey;       
 			try {
 				lock (GetLockObject()) {
 					using (var context = GetContext ()) {
 			             TombstoneIndex item = (from e in context.Table
-                                         where e.field_key == sFieldKeyValue
+                                         where e.field_key == sFieldKey
                                          select e).FirstOrDefault();
 			             if (item == null) {
 							item = new TombstoneIndex();
-							item.field_key = sFieldKeyValue;
+							item.field_key = sFieldKey;
 							item.field_value = sFieldValue;
 
 							context.Database.Insert (item); // create new entry in the database
 						} else {
 							// Key is unchanged here; Update finds the row by the field_key primary
 							// key.
-							item.field_key = sFieldKeyValue;
+							item.field_key = sFieldKey;
 							item.field_value = sFieldValue;
 							context.Database.Update (item); // update the original entry in the database
 						}
