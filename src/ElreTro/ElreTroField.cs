@@ -983,10 +983,10 @@ namespace ElreTro
             if (this is KeyedList)
             {
                 KeyedList me = (KeyedList)this;
-                string bHide = getAttribute("hideOnEmpty");
+                string sHideOnEmpty = getAttribute("hideOnEmpty");
                 // With hideOnEmpty set, emptiness alone decides visibility for keyed lists, and
                 // the show/hide lists are skipped.
-                if (bHide != null && bHide.Trim().ToUpper().Equals("TRUE"))
+                if (sHideOnEmpty != null && sHideOnEmpty.Trim().ToUpper().Equals("TRUE"))
                 {
                     me.updateChoices();
                     if (me.isEmpty())

@@ -447,16 +447,16 @@ namespace ElreTro {
 						case "DateTime":
 							fieldRef = App.application.getClientFactory().createDateTimeField (FieldTemplateId, FieldKeyToIndexUnder, FsTitle, bIsRequired);
 							string sTimer = (string) fieldElement.Attribute("timer") ?? "";
-							DateTimeElreTroField sTimeField = fieldRef as DateTimeElreTroField;
-							if (!string.IsNullOrEmpty(sTimer) && sTimeField != null) {
+							DateTimeElreTroField timeField = fieldRef as DateTimeElreTroField;
+							if (!string.IsNullOrEmpty(sTimer) && timeField != null) {
 								// Only the most recent "start" timer field is remembered. After
 								// the parse, every "end" timer is linked to it.
 								if (sTimer == "start") {
-									sTimeField.SetTimerType (DateTimeElreTroField.TimerType.Start, null);
-									TimerField = sTimeField;
+									timeField.SetTimerType (DateTimeElreTroField.TimerType.Start, null);
+									TimerField = timeField;
 								}
 								else if (sTimer == "end") {
-									sTimeField.SetTimerType (DateTimeElreTroField.TimerType.End, null);
+									timeField.SetTimerType (DateTimeElreTroField.TimerType.End, null);
 								}
 							}
 							break;
@@ -847,9 +847,9 @@ namespace ElreTro {
 			// receives every child registered under "7_12".
 			for (int i = 0; i < m_fields.Count; ++i) {
 				if ((m_fields[i] is DateTimeElreTroField) && (TimerField != null)) {
-					DateTimeElreTroField sTimeField = m_fields[i] as DateTimeElreTroField;
-					if (sTimeField.GetTimerType() == DateTimeElreTroField.TimerType.End) {
-						sTimeField.SetTimerType (DateTimeElreTroField.TimerType.End, TimerField);
+					DateTimeElreTroField timeField = m_fields[i] as DateTimeElreTroField;
+					if (timeField.GetTimerType() == DateTimeElreTroField.TimerType.End) {
+						timeField.SetTimerType (DateTimeElreTroField.TimerType.End, TimerField);
 					}
 				}
 
