@@ -71,7 +71,7 @@ namespace ElreTro
         public void setFileLength(long FileLength) { m_FileLength = FileLength; }
 
         public string getFileID() { return m_FileID; }
-        public void setFieldID(string FileID) { m_FileID = FileID; }
+        public void setFileID(string FileID) { m_FileID = FileID; }
 
         public string getUrl() { return m_sUrl; }
         public void setUrl(string Url) { m_sUrl = Url; }
@@ -84,7 +84,7 @@ namespace ElreTro
         public void setDescription(string Description) { m_Description = Description; }
 
         public string getFilename() { return m_Filename; }
-        public void setDestination(string Filename) { m_Filename = Filename; }
+        public void setFilename(string Filename) { m_Filename = Filename; }
 
         public bool isDownloading() { return m_bDownloading; }
         public bool isError() { return m_bError; }
