@@ -113,8 +113,7 @@ namespace ElreTro
             FrameworkElement oRootPanel = panelRoot;
             while (oRootPanel != null)
             {
-                bool b = PopupHelper.GetEnsureVisible(oRootPanel);
-                if (b) break;
+                if (PopupHelper.GetEnsureVisible(oRootPanel)) break;
                 else oRootPanel = oRootPanel.Parent as FrameworkElement;
             }
 
@@ -611,17 +610,17 @@ namespace ElreTro
         /// <param name="args">The request to fill with commands.</param>
         public void OnCommandsRequested(SettingsPane sender, SettingsPaneCommandsRequestedEventArgs args)
         {
-            SettingsCommand command1 = new SettingsCommand(
+            SettingsCommand preferencesCommand = new SettingsCommand(
                 "{6E916197-DC72-4dd6-A78E-BBF1012F87D0}", 
                 "Preferences", 
                 (x) => ShowFlyout<SettingsFlyout>(true, new SettingsFlyout()));
 
-            SettingsCommand command2 = new SettingsCommand(
+            SettingsCommand privacyCommand = new SettingsCommand(
                 "{6C5B8D5B-84B5-48ec-9AB9-4E8D3E6B1D4E}",
                 "Privacy Statement", 
                 (x) => ShowFlyout<PrivacyFlyout>(true, new PrivacyFlyout()));
 
-            SettingsCommand command3 = new SettingsCommand(
+            SettingsCommand aboutCommand = new SettingsCommand(
                 "{3A6735D9-CC4A-4971-9704-A43CDA91CDCB}",
                 "About", 
                 (x) => 
@@ -629,7 +628,7 @@ namespace ElreTro
                     ShowFlyout<AboutFlyout>(true, new AboutFlyout()); 
                 });
 
-            SettingsCommand command4 = new SettingsCommand(
+            SettingsCommand outboxCommand = new SettingsCommand(
                 "{7D7D74EB-88A0-4269-85FA-9E08E8370155}",
                 "Outbox",
                 (x) =>
@@ -637,7 +636,7 @@ namespace ElreTro
                     ShowOutbox(true);
                 });
 
-            SettingsCommand command5 = new SettingsCommand(
+            SettingsCommand diagnosticsCommand = new SettingsCommand(
                 "{f5779ffd-7d0e-4b06-9a3e-9861978d1ace}",
                 "Diagnostics",
                 (x) =>
@@ -645,11 +644,11 @@ namespace ElreTro
                     ShowFlyout<DiagnosticsFlyout>(true, new DiagnosticsFlyout());
                 });
 
-            args.Request.ApplicationCommands.Add(command4);
-            args.Request.ApplicationCommands.Add(command1);
-            args.Request.ApplicationCommands.Add(command5);
-            args.Request.ApplicationCommands.Add(command2);
-            args.Request.ApplicationCommands.Add(command3);
+            args.Request.ApplicationCommands.Add(outboxCommand);
+            args.Request.ApplicationCommands.Add(preferencesCommand);
+            args.Request.ApplicationCommands.Add(diagnosticsCommand);
+            args.Request.ApplicationCommands.Add(privacyCommand);
+            args.Request.ApplicationCommands.Add(aboutCommand);
         }
     }
 }
