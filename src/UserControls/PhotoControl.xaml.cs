@@ -107,8 +107,8 @@ namespace UserControls
 		{
 			if (FieldChanged != null)
 			{
-				bool c = FieldChanged();
-				RequiredDone = c;
+				bool ok = FieldChanged();
+				RequiredDone = ok;
 			}
 		}
 
