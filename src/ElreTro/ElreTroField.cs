@@ -385,10 +385,10 @@ namespace ElreTro
                 // The id text is inserted as is, with no escaping.
                 sResult += " listItemIds=\"" + sIdDisplay + "\"";
             }
-            String as2 = getChoiceSelectionAttributes();
-            if (!String.IsNullOrEmpty(as2))
+            String sSelectionAttributes = getChoiceSelectionAttributes();
+            if (!String.IsNullOrEmpty(sSelectionAttributes))
             {
-                sResult += " " + as2 + " ";
+                sResult += " " + sSelectionAttributes + " ";
             }
             sResult += ">";
             // When there is a repeating-sequence value, it replaces the normal submit value.

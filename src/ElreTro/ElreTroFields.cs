@@ -47,7 +47,7 @@ namespace ElreTro {
 
       ListAddStore listAdd = new ListAddStore();
 
-      List<ListAddIndex> profileList = listAdd.getAddValues(getForm().getId(), getTemplateId(), getId(), m_sCurrentSetKey);
+      List<ListAddIndex> listAdditions = listAdd.getAddValues(getForm().getId(), getTemplateId(), getId(), m_sCurrentSetKey);
 	    List<string> list = new List<string>();
 	    if (m_choices != null)
 	    {
@@ -59,19 +59,19 @@ namespace ElreTro {
 
             // A non-empty choice[4] marks an item added through the add-list store; it is shown
             // only if a matching stored addition is still pending, and each match is removed from
-            // profileList so it is not appended again below.
+            // listAdditions so it is not appended again below.
             if ((choice[4] != null && !(((string)choice[4]).Equals(""))))
             {
               //this was requested added get rid of from request set
 
               bool removed = false;
-              foreach (ListAddIndex li in profileList)
+              foreach (ListAddIndex li in listAdditions)
               {
                 if (li.Add_Id == (string)choice[4]) //Key Id matches
                 {
                   // Removing inside the foreach is allowed only because the loop breaks at once;
                   // continuing to iterate after Remove would throw.
-                  profileList.Remove(li);
+                  listAdditions.Remove(li);
                   removed = true;
                   break;
                 }
@@ -136,12 +136,12 @@ namespace ElreTro {
           }
         }
       }
-      // Additions still left in profileList had no matching choice, so each becomes a new choice
+      // Additions still left in listAdditions had no matching choice, so each becomes a new choice
       // array and is appended to both m_choices and the displayed list. Calling this method again
       // with the same store contents finds them by choice[4] and so does not add them twice.
-      if (profileList != null && profileList.Count > 0)
+      if (listAdditions != null && listAdditions.Count > 0)
       {
-        foreach (ElreTro.ListAddIndex listAddIndex in profileList)
+        foreach (ElreTro.ListAddIndex listAddIndex in listAdditions)
         {
             Object[] newChoice = new Object[9];
             newChoice[0] = listAddIndex.Add_Id;
@@ -190,9 +190,9 @@ namespace ElreTro {
         string attr = getAttribute("clearFieldsOnChange");
         if (attr != null && attr.Equals("true")) {
             for (int i=0; i<m_form.size(); i++) {
-                ElreTroField g = m_form.getField(i);
-                if (g != this && g.getClearLevel() < getClearLevel()) {
-                    g.reset();
+                ElreTroField field = m_form.getField(i);
+                if (field != this && field.getClearLevel() < getClearLevel()) {
+                    field.reset();
                 }
             }
         }

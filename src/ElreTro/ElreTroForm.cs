@@ -478,8 +478,8 @@ namespace ElreTro {
 									NotesElreTroField.AddHistoryItem (set, user, timestamp, description);
 								}
 
-								NotesElreTroField temp = fieldRef as NotesElreTroField;
-								temp.addNoteHistorySet (set);
+								NotesElreTroField notesField = fieldRef as NotesElreTroField;
+								notesField.addNoteHistorySet (set);
 							}
 							SelectChoiceSetFromGlobalKey (fieldElement, fieldRef as NotesElreTroField);
 							break;
