@@ -157,43 +157,43 @@ namespace ElreTro
 		/// </summary>
 		public virtual List<String> populateList()
 		{
-			ListAddStore commerceStore = new ListAddStore();
-			List<ListAddIndex> a = commerceStore.getAddValues(getForm().getId(), getTemplateId(), getId(), m_sCurrentSetKey);
+			ListAddStore listAddStore = new ListAddStore();
+			List<ListAddIndex> listAdditions = listAddStore.getAddValues(getForm().getId(), getTemplateId(), getId(), m_sCurrentSetKey);
 			List<String> returnList = new List<string>();
 			if (m_choices != null && m_sCurrentSetKey != null)
 			{
 				for (int index = 0; index < m_choices.Count; ++index)
 				{
-					Object[] temp = (Object[])m_choices.ElementAt(index);
-					if (!String.IsNullOrEmpty((String)temp[4]))
+					Object[] choice = (Object[])m_choices.ElementAt(index);
+					if (!String.IsNullOrEmpty((String)choice[4]))
 					{
 						// Add Already exists, so it should not be added to the additional values
 						bool bNotFound = true;
-						foreach (ListAddIndex sLA in a)
+						foreach (ListAddIndex sLA in listAdditions)
 						{
-							if (sLA.Add_Id == (String)temp[4])
+							if (sLA.Add_Id == (String)choice[4])
 							{
 								// Removing while inside foreach is fine here only because the
 								// break comes straight after.
-								a.Remove(sLA);
+								listAdditions.Remove(sLA);
 								bNotFound = false;
 								break;
 							}
 						}
 						if (bNotFound) { continue; }
 					}
-					returnList.Add((String)temp[1]);
+					returnList.Add((String)choice[1]);
 				}
 			}
-			if (a != null && a.Count > 0)
+			if (listAdditions != null && listAdditions.Count > 0)
 			{
-				foreach (ListAddIndex sLA in a)
+				foreach (ListAddIndex sLA in listAdditions)
 				{
 					// The add id is used both as the value and as the repeating-sequence id. The
 					// value type is empty, so submission sends the display text for these items.
-					Object[] temp = { sLA.Add_Id, sLA.Add_value, null, "", sLA.Add_Id, null, null, null, null
+					Object[] newChoice = { sLA.Add_Id, sLA.Add_value, null, "", sLA.Add_Id, null, null, null, null
 									};
-					m_choices.Add(temp);
+					m_choices.Add(newChoice);
 					// Each appended choice gets its own check, so the checks stay in step.
 					m_selections.Add(false);
 					returnList.Add(sLA.Add_value);
@@ -480,17 +480,17 @@ namespace ElreTro
 				List<Object> whittledValues = this.getWhittledValueList();
 				if (whittledValues != null && whittledValues.Count > 0)
 				{
-					List<Object> temp = new List<Object>();
+					List<Object> newChoices = new List<Object>();
 					for (int i = 0; i < m_choices.Count; i++)
 					{
 						string[] choice = (string[])m_choices[i];
 						string sVal = choice[0];
 						if (!whittledValues.Contains(sVal))
 						{
-							temp.Add(choice);
+							newChoices.Add(choice);
 						}
 					}
-					m_choices = temp;
+					m_choices = newChoices;
 				}
 			}
 		}

@@ -279,16 +279,15 @@ namespace ElreTro
 			if (m_Layout == null)
 				return;
 
-            FrameworkElement element = m_Layout;
             // Parent can be null here, so VisualParent is used instead. Only Panel parents are
             // detached.
-            object w = element.Parent;
-			if (w == null)
-				w = VisualParent;
+            object parent = m_Layout.Parent;
+			if (parent == null)
+				parent = VisualParent;
 
-			if ((w) is Panel)
+			if (parent is Panel)
             {
-				Panel panel = (Panel)w;
+				Panel panel = (Panel)parent;
 
                 // Remove the view from the parent
                 panel.Children.Remove(m_Layout);

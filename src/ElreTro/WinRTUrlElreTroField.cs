@@ -252,14 +252,14 @@ namespace ElreTro
 
                 string resourceId = ((ResourceFileControl)sender).ResourceId;
 
-                ResourcesStore dm = new ResourcesStore();
+                ResourcesStore store = new ResourcesStore();
 
                 // An empty store returns early, after the field has already been marked as
                 // clicked, with no message.
-                if( dm.Count() == 0 )
+                if( store.Count() == 0 )
                     return;
 
-                ResourceItem file = dm.getItemByFileId(resourceId);
+                ResourceItem file = store.getItemByFileId(resourceId);
                 if ( file == null || file.m_bError )
                 {
                     MessageBox.Show(null, "The requested item is not available. It was not downloaded from the server.");
