@@ -174,10 +174,10 @@ namespace ElreTro
                     pStoreContext.Database.Delete(Item);
                 }
 
-                T Item2 = new T();
-                Item2.Timestamp = DateTime.Now;
-                Item2.text = sStatus;
-                pStoreContext.Database.Insert(Item2);
+                T NewItem = new T();
+                NewItem.Timestamp = DateTime.Now;
+                NewItem.text = sStatus;
+                pStoreContext.Database.Insert(NewItem);
             }
         }
 
