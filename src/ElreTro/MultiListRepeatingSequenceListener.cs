@@ -19,10 +19,10 @@ namespace ElreTro
 
             string sNewItem = null;
 
-            string mdbFormat = m_multiListField.getAttribute("emailFormat");
+            string emailFormat = m_multiListField.getAttribute("emailFormat");
             // In email format, the first two fields of group 0 give "First <address>", or just the
             // address if no name is given. With no address, nothing is added.
-            if (mdbFormat != null && mdbFormat.Trim().ToLower().Equals("true"))
+            if (emailFormat != null && emailFormat.Trim().ToLower().Equals("true"))
             {
                 string sFirstName = repeatingSequence.getGroup(0).getField(0).getValueDisplay();
                 string sEmailAddress = repeatingSequence.getGroup(0).getField(1).getValueDisplay();
