@@ -175,9 +175,9 @@ namespace ElreTro
 			{
 				// Each category entry is a string array holding the id at index 0 and the display
 				// name at index 1; any other element type throws on the cast.
-				string[] sCase = (string[])m_categoryList[i];
+				string[] saCategory = (string[])m_categoryList[i];
 				sData += "<Category id=\"";
-				sData += sCase[0];
+				sData += saCategory[0];
 				sData += "\" minutes=\"";
 				sData += "\" />";
 			}
@@ -199,8 +199,8 @@ namespace ElreTro
 
 			for ( int i = 0; i < m_categoryList.Count; i++ )
 			{
-				string[] sCase = (string[])m_categoryList[i];
-				sData += sCase[1];
+				string[] saCategory = (string[])m_categoryList[i];
+				sData += saCategory[1];
 				sData += ":  ";
 			}
 
