@@ -180,10 +180,10 @@ namespace ElreTro
                 xmldata += " endTime=\"" + string.Format("{0:yyyy/MM/dd HH:mm:ss.fff}", System.DateTime.Now) + "\"";
 
                 // Add in any other attributes supplied by the implementing application
-                string xmldatax = App.application.getAdditionalSubmissionData(null);
-                if (!String.IsNullOrEmpty(xmldatax))
+                string additionalData = App.application.getAdditionalSubmissionData(null);
+                if (!String.IsNullOrEmpty(additionalData))
                 {
-                    xmldata = xmldata + " " + xmldatax;
+                    xmldata = xmldata + " " + additionalData;
                 }
 
                 if (bManualSubmit)

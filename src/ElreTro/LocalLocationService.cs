@@ -384,24 +384,24 @@ namespace ElreTro
                     int checkinsCount = mCheckinList.Count();
 
                     // Format a request for the range we read.  We use a SOAP envelope to handle non-ascii user names properly
-                    string sURL = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n";
-                    sURL += "<soap:Envelope xmlns:soap=\"http://www.w3.org/2001/12/soap-envelope\" soap:encodingStyle=\"http://www.w3.org/2001/12/soap-encoding\">\r\n";
-                    sURL += "\t<soap:Body xmlns:m=\"";
-                    sURL += Url;
-                    sURL += "\">\r\n";
-                    sURL += "\t\t<m:SubmitGPSBreadCrumbs";
+                    string sEnvelope = "<?xml version=\"1.0\" encoding=\"UTF-8\"?>\r\n";
+                    sEnvelope += "<soap:Envelope xmlns:soap=\"http://www.w3.org/2001/12/soap-envelope\" soap:encodingStyle=\"http://www.w3.org/2001/12/soap-encoding\">\r\n";
+                    sEnvelope += "\t<soap:Body xmlns:m=\"";
+                    sEnvelope += Url;
+                    sEnvelope += "\">\r\n";
+                    sEnvelope += "\t\t<m:SubmitGPSBreadCrumbs";
                     Dictionary<string, string> HeaderInformation = App.application.GetSubmissionParameters();
                     foreach (KeyValuePair<string, string> e in HeaderInformation)
                     {
-                        sURL += " ";
-                        sURL += e.Key;
-                        sURL += "=\"";
-                        sURL += XMLUtils.formatXmlString(e.Value);
-                        sURL += "\"";
+                        sEnvelope += " ";
+                        sEnvelope += e.Key;
+                        sEnvelope += "=\"";
+                        sEnvelope += XMLUtils.formatXmlString(e.Value);
+                        sEnvelope += "\"";
                     }
-                    sURL += ">\r\n";
+                    sEnvelope += ">\r\n";
 
-                    sURL += "\t\t\t<m:ApplicationConfigValues>\r\n";
+                    sEnvelope += "\t\t\t<m:ApplicationConfigValues>\r\n";
 
                     // Empty settings are left out, so the server never sees a key with an empty
                     // value.
@@ -410,27 +410,27 @@ namespace ElreTro
                         string sValue = AppSettings.GetValue(AppSettings.ALL_KEYS[iKeyIndex]);
                         if (sValue.Length > 0)
                         {
-                            sURL += "\t\t\t\t<m:ApplicationConfigValue key=\"";
-                            sURL += AppSettings.ALL_KEYS[iKeyIndex];
-                            sURL += "\" value=\"";
-                            sURL += XMLUtils.formatXmlString(sValue);
-                            sURL += "\" />\r\n";
+                            sEnvelope += "\t\t\t\t<m:ApplicationConfigValue key=\"";
+                            sEnvelope += AppSettings.ALL_KEYS[iKeyIndex];
+                            sEnvelope += "\" value=\"";
+                            sEnvelope += XMLUtils.formatXmlString(sValue);
+                            sEnvelope += "\" />\r\n";
                         }
                     }
 
-                    sURL += "\t\t\t</m:ApplicationConfigValues>\r\n";
+                    sEnvelope += "\t\t\t</m:ApplicationConfigValues>\r\n";
 
                     foreach (GpsFixData d in mCheckinList)
                     {
-                        sURL += FormatGPSLocationForTransmit(d, SubmissionTime);
+                        sEnvelope += FormatGPSLocationForTransmit(d, SubmissionTime);
                     }
 
-                    sURL += "\t\t</m:SubmitGPSBreadCrumbs>\r\n";
-                    sURL += "\t</soap:Body>\r\n";
-                    sURL += "</soap:Envelope>";
+                    sEnvelope += "\t\t</m:SubmitGPSBreadCrumbs>\r\n";
+                    sEnvelope += "\t</soap:Body>\r\n";
+                    sEnvelope += "</soap:Envelope>";
 
                     // The envelope is sent as UTF-8 bytes to match the XML declaration above.
-                    byte[] byteContent = System.Text.Encoding.UTF8.GetBytes(sURL);
+                    byte[] byteContent = System.Text.Encoding.UTF8.GetBytes(sEnvelope);
 
                     // Call Submit GPS Bread crumbs
                     URL u = new URL(Url);

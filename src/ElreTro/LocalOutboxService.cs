@@ -1408,8 +1408,7 @@ namespace ElreTro
             {
                 throw new Exception("Photo record not found for photo_id: " + ConvertedInfo.RecordID);
             }
-            bool Flag = await FileUtils.LocalFileExistsAsync(FileName);
-            if (!(Flag))
+            if (!await FileUtils.LocalFileExistsAsync(FileName))
             {
                 throw new Exception("Photo file not found for photo_id: " + ConvertedInfo.RecordID);
             }

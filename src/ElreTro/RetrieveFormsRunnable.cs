@@ -602,10 +602,10 @@ namespace ElreTro
 				}
 				if (serverDataMap != null && serverDataMap.ContainsKey(ServerUtils.NEWS_CATEGORIES_KEY))
 				{
-					List<CategoryDefinition> CSList = (List<CategoryDefinition>)serverDataMap[ServerUtils.NEWS_CATEGORIES_KEY];
-					if (CSList != null)
+					List<CategoryDefinition> NewsCategoryDefList = (List<CategoryDefinition>)serverDataMap[ServerUtils.NEWS_CATEGORIES_KEY];
+					if (NewsCategoryDefList != null)
 					{
-						foreach (CategoryDefinition catDef in CSList)
+						foreach (CategoryDefinition catDef in NewsCategoryDefList)
 						{
 							NewsItem catItem = new NewsItem();
 							catItem.m_CategoryID = catDef.m_ID;
@@ -683,8 +683,8 @@ namespace ElreTro
             // whatever part of the 4 seconds is left.
             if (runTime.Ticks < 40000000)
             {
-                ManualResetEvent testEvent = new ManualResetEvent(false);
-                testEvent.WaitOne(new TimeSpan(40000000 - runTime.Ticks));
+                ManualResetEvent delayEvent = new ManualResetEvent(false);
+                delayEvent.WaitOne(new TimeSpan(40000000 - runTime.Ticks));
             }
 
             if (!string.IsNullOrEmpty(sErrorMsg))

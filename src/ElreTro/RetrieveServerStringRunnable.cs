@@ -43,8 +43,8 @@ namespace ElreTro
             // when the request returns quickly.
             if (runTime.Ticks < 40000000)
             {
-                ManualResetEvent testEvent = new ManualResetEvent(false);
-                testEvent.WaitOne(new TimeSpan(40000000 - runTime.Ticks));
+                ManualResetEvent delayEvent = new ManualResetEvent(false);
+                delayEvent.WaitOne(new TimeSpan(40000000 - runTime.Ticks));
             }
 
             if (!string.IsNullOrEmpty(sErrorMsg))

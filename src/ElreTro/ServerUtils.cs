@@ -274,12 +274,12 @@ namespace ElreTro
                 throw new Exception(WebUtility.HtmlDecode(errorNode.Value));
             }
 
-            XElement pronouncementNode = (from Descendant in doc.Descendants()
+            XElement clientMessageNode = (from Descendant in doc.Descendants()
                                           where Descendant.Name == "ClientMessage"
                                           select Descendant).FirstOrDefault();
-            if (pronouncementNode != null)
+            if (clientMessageNode != null)
             {
-                App.application.DisplayServerMessage(WebUtility.HtmlDecode(pronouncementNode.Value));
+                App.application.DisplayServerMessage(WebUtility.HtmlDecode(clientMessageNode.Value));
             }
 
             XElement userInfoNode = (from Descendant in doc.Descendants()
