@@ -122,8 +122,7 @@ namespace ElreTro
             lock (GetLockObject())
             {
                 var context = GetContext();
-                var OutboxItem = context.Table.Where(e => e.m_ItemId == iItemId).FirstOrDefault();
-                return OutboxItem;
+                return context.Table.Where(e => e.m_ItemId == iItemId).FirstOrDefault();
             }
         }
 
@@ -142,8 +141,7 @@ namespace ElreTro
             {
                 var context = GetContext();
 
-                var OutboxItem = context.Table.OrderBy(e => e.m_ItemId).FirstOrDefault();
-                return OutboxItem;
+                return context.Table.OrderBy(e => e.m_ItemId).FirstOrDefault();
             }
         }
 
