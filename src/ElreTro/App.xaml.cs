@@ -299,8 +299,8 @@ namespace ElreTro
             // Orphaned resources are purged after the inbox service starts and before the main
             // page content is refreshed, so the page does not list entries that are about to be
             // removed.
-            ResourcesStore tempstore = new ResourcesStore();
-            tempstore.PurgeOrphans();
+            ResourcesStore resourcesStore = new ResourcesStore();
+            resourcesStore.PurgeOrphans();
             LocalInboxService.Instance.UpdateMainPageContent();
 
             LocalLocationService.Instance.begin();

@@ -573,9 +573,9 @@ namespace ElreTro
                 Message = "The ID is the wrong length.";
             }
             else {
-                long DumNumber;
+                long IdNumber;
                 // NumberStyles.None takes digits only: no sign, decimal point or exponent.
-                if (!long.TryParse(TestID, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out DumNumber)) {
+                if (!long.TryParse(TestID, System.Globalization.NumberStyles.None, System.Globalization.CultureInfo.InvariantCulture, out IdNumber)) {
                     Message = "The ID is not a number."; 
                 }
                 else {

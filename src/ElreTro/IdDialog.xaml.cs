@@ -180,11 +180,11 @@ namespace ElreTro
 
             
             // Place Focus on some hidden element, so the keyboard can close
-            Button temp = new Button();
-            temp.Height = 0;
-            temp.Width = 0;
-            this.LayoutRoot.Children.Add(temp);
-            temp.Focus(FocusState.Programmatic);
+            Button dummyButton = new Button();
+            dummyButton.Height = 0;
+            dummyButton.Width = 0;
+            this.LayoutRoot.Children.Add(dummyButton);
+            dummyButton.Focus(FocusState.Programmatic);
         }
 
         private void OKButton_Click(object sender, RoutedEventArgs e)

@@ -65,15 +65,15 @@ namespace ElreTro
 
             CoreApplication.MainView.CoreWindow.Dispatcher.RunAsync(CoreDispatcherPriority.Normal, () =>
             {
-                OutboxStatusStore ostore = new OutboxStatusStore();
-                OutboxStore poststore = new OutboxStore();
+                OutboxStatusStore historyStore = new OutboxStatusStore();
+                OutboxStore outboxStore = new OutboxStore();
            
                 // Clearing first keeps repeated updates from stacking duplicate entries.
                 OutboxQueueContainer.Children.Clear();
                 OutboxHistoryContainer.Children.Clear();
 
-                StatusDisplayHandler.DisplayStatus(OutboxQueueContainer, poststore);
-                StatusDisplayHandler.DisplayStatus(OutboxHistoryContainer, ostore.getDisplay("|",null));
+                StatusDisplayHandler.DisplayStatus(OutboxQueueContainer, outboxStore);
+                StatusDisplayHandler.DisplayStatus(OutboxHistoryContainer, historyStore.getDisplay("|",null));
 
                 string state = LocalOutboxService.Instance.GetStatus();
 
@@ -98,7 +98,7 @@ namespace ElreTro
                 }
 
                 // The "No upload history" text shows only when the history store is empty.
-                if (ostore.Count() > 0)
+                if (historyStore.Count() > 0)
                 {
                     OutboxHistoryTextBlock.Visibility = Visibility.Collapsed;
                 }

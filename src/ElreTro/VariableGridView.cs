@@ -15,9 +15,9 @@ namespace ElreTro
         /// </summary>
         protected override void PrepareContainerForItemOverride(DependencyObject element, Object item)
         {
-            IResizable artItem = item as IResizable;
-            element.SetValue(VariableSizedWrapGrid.ColumnSpanProperty, artItem.ColumnSpan);
-            element.SetValue(VariableSizedWrapGrid.RowSpanProperty, artItem.RowSpan);
+            IResizable resizableItem = item as IResizable;
+            element.SetValue(VariableSizedWrapGrid.ColumnSpanProperty, resizableItem.ColumnSpan);
+            element.SetValue(VariableSizedWrapGrid.RowSpanProperty, resizableItem.RowSpan);
             base.PrepareContainerForItemOverride(element, item);
         }
 
