@@ -155,9 +155,9 @@ namespace ElreTro
             GpsFixData fix = LocalLocationService.getLastFix();
             if (fix != null)
             {
-                // DateTime ticks are 100 ns each, so dividing by 10000 gives milliseconds since
-                // the fix.
-                long lTimepassed = (DateTime.Now.Ticks - fix.fix_time.Ticks) / 10000;
+                // DateTime ticks are 100 ns each, so dividing by TicksPerMillisecond gives
+                // milliseconds since the fix.
+                long lTimepassed = (DateTime.Now.Ticks - fix.fix_time.Ticks) / TimeSpan.TicksPerMillisecond;
                 // 1200000 ms is 20 minutes. An older fix is treated as not recent, and the method
                 // returns null.
                 if (lTimepassed <= 1200000)

@@ -298,9 +298,9 @@ namespace ElreTro
             sLine += " timestamp=\"";
             sLine += DateUtils.getFullDateTimeString(FixData.fix_time);
             sLine += "\" submissionTimeOffset=\"";
-            // Ticks are 100 ns, so dividing by 10000 gives milliseconds; a fix taken 2.5 s before
-            // submission yields 2500.
-            long diff = ((SubmitTime.Ticks - FixData.fix_time.Ticks) / 10000);
+            // Ticks are 100 ns, so dividing by TicksPerMillisecond gives milliseconds; a fix taken
+            // 2.5 s before submission yields 2500.
+            long diff = ((SubmitTime.Ticks - FixData.fix_time.Ticks) / TimeSpan.TicksPerMillisecond);
             sLine += diff.ToString();
             sLine += "\" latitude=\"";
             sLine += FixData.latitude;

@@ -1165,11 +1165,11 @@ namespace ElreTro
                     /* create a new SubmissionTimeOffset element and place it there */
                     sUpdated += " submissionTimeOffset=\"";
                     TimeSpan Span = DateTime.Now - EndTime;
-                    // Ticks are 100 ns units, so dividing by 10000 gives whole milliseconds. For
-                    // example, an item completed 2.5 seconds ago gives 25,000,000 ticks, which
-                    // becomes submissionTimeOffset="2500". A device clock behind EndTime gives a
-                    // negative value.
-                    sUpdated += Span.Ticks / 10000;
+                    // Ticks are 100 ns units, so dividing by TicksPerMillisecond gives whole
+                    // milliseconds. For example, an item completed 2.5 seconds ago gives
+                    // 25,000,000 ticks, which becomes submissionTimeOffset="2500". A device clock
+                    // behind EndTime gives a negative value.
+                    sUpdated += Span.Ticks / TimeSpan.TicksPerMillisecond;
                     sUpdated += "\" ";
 
                     /* add all the remaining content in the original */
