@@ -71,7 +71,7 @@ namespace ElreTro
             CallWhenFinishedFunction = null;
         }
 
-        public void Start(object CurrentContext,PhotoChooserTask PhotChooserTask)
+        public void Start(object CurrentContext,PhotoChooserTask ChooserTask)
         {
             ActivityPageCount = ActivityPageCount + 1;
             ActivityPageType = null;
